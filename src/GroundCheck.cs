@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class GroundCheck : MonoBehaviour {
+
+	public Transform frontWheelCheck;
+	public Transform backWheelCheck;
+
+
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class PlayerProperties : MonoBehaviour {
+
+
+	public MouthAnimationScript MouthProperties;
+	public Animator WheelsAnim;
+	public Animator PedalsAnim;
+	public Transform[] Wheels;
+}

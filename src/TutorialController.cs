@@ -1,0 +1,54 @@
+using UnityEngine;
+
+public partial class TutorialController : MonoBehaviour {
+	public static TutorialController Instance;
+	public Collider2D[] ObjToDisable;
+	public bool isShown = false;
+	public SpriteRenderer ExitBack;
+	public Transform Toggle;
+	public Transform Pannel;
+	public Transform Holder;
+	public GameObject mode1;
+	public GameObject mode2;
+
+	public bool dontShow = false;
+	public UnityEngine.UI.Toggle toggle_btn;
+
+	public void DontShow()
+    {
+		dontShow = toggle_btn.isOn;
+		PlayerPrefs.SetInt("DontShow", dontShow ? 1 : 0);
+		PlayerPrefs.Save();
+	}
+	private void EnableObg(bool param) {
+		foreach (var tmp in ObjToDisable) {
+			tmp.enabled = param;
+		}
+	}
+
+	private void Awake() {
+		isShown = false;
+		Instance = this;
+		dontShow = PlayerPrefs.GetInt("DontShow", 0) == 0 ? false : true;
+		toggle_btn.isOn = dontShow;
+	}
+
+	private void SwitchToSecondMode() {
+		mode2.SetActive(true);
+		mode1.SetActive(false);
+		Pannel.localScale = new Vector3(1, 1.18f, 1);
+		Toggle.localPosition = new Vector3(0, -1.75f, 0);
+	}
+	private void SwitchToFirstMode() {
+		mode2.SetActive(false);
+		mode1.SetActive(true);
+		Pannel.localScale = new Vector3(1, 0.7f, 1);
+		Toggle.localPosition = new Vector3(0, -1f, 0);
+	}
+	public void Release() {
+		HideTutorial(0f);
+	}
+	private void Hide() {
+		HideTutorial(0.5f);
+	}
+}
