@@ -3,7 +3,7 @@
  * attach and detach the store event handlers, and Init starts the store connection with the given
  * options. Billing counts as ready only after the store raises billingSupportedEvent. A Purchase
  * call before then only calls Init, so the player has to press a second time. A successful
- * purchase of the admob SKU turns off AdMob through ManagerGoogle.
+ * purchase of the admob SKU turns off AdMob through AdmobManager.
  */
 using UnityEngine;
 using System.Collections.Generic;
@@ -142,7 +142,7 @@ public class BillingManager : MonoBehaviour
         switch(purchase.Sku)
         {
             case SKU_ADMOB:
-                ManagerGoogle.Instance.DisableAdmob();
+                AdmobManager.Instance.DisableAllAds();
                 break;
         }
     }

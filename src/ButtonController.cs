@@ -163,13 +163,13 @@ public class ButtonController : InputBase
         {
             PlaygroundController.Instance.EnablePause(false);
         }
-        ManagerGoogle.Instance.ShowFullscreenBanner();
+        AdmobManager.Instance.ShowInterstitial();
         GameManager.Instance.LayoutTransition(GameManager.Scenes.Arcade);
     }
 
     public void Play2Button()
     {
-        ManagerGoogle.Instance.ShowFullscreenBanner();
+        AdmobManager.Instance.ShowInterstitial();
         GameManager.Instance.LayoutTransition(GameManager.Scenes.Racing);
     }
 
@@ -177,7 +177,7 @@ public class ButtonController : InputBase
     {
         // Forces race mode to true before the Racing transition.
         Playground2Controller.Instance.SwitchMode(true);
-        ManagerGoogle.Instance.ShowFullscreenBanner();
+        AdmobManager.Instance.ShowInterstitial();
         GameManager.Instance.LayoutTransition(GameManager.Scenes.Racing);
     }
 

@@ -107,7 +107,7 @@ public class GameManager : MonoBehaviour {
 
 		InputManager.Instance.Init();
 
-		ManagerGoogle.Instance.Init();
+		AdmobManager.Instance.Init();
 	}
 
 	private void PrepareLayouts() {

@@ -174,7 +174,7 @@ public class MenuController : BaseController {
 			switcher = false;
 		}
 		Playground2Controller.Instance.SwitchMode(switcher);
-		ManagerGoogle.Instance.LoadInterstitialAd();
+		AdmobManager.Instance.LoadInterstitial();
 		WeatherController.Instance.UpdateWeather();
 		Vector3 newPos = Vector3.zero;
 		cloudCol = Color.white;

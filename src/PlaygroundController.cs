@@ -99,6 +99,11 @@ public partial class PlaygroundController : BaseController {
 
     private float defaultMenuPos;
 
+    /// <summary>
+    /// Stars made for the pool; enough to fill the screen at the closest spacing.
+    /// </summary>
+    private int starsPoolSize = 30;
+
     #endregion
 
     #region Private properties
@@ -308,6 +313,92 @@ public partial class PlaygroundController : BaseController {
     }
 
     /// <summary>
+    /// Builds the player and the star and barrier pools the first time (a list of
+    /// BarrierController.frequency copies per barrier prefab), then starts a fresh run: speed,
+    /// distance, stars and lives reset, every pooled piece parked left of x = -12, and a first
+    /// barrier and star placed at the right edge of the screen.
+    /// </summary>
+    public override void Init()
+    {
+        if (!initiated)
+        {
+            initiated = true;
+            player = CreateGameObject(peppaPrefab, false);
+            PlayerParams = player.GetComponent<PlayerProperties>();
+            StarSR = StarSprite.GetComponent<SpriteRenderer>();
+            ActiveBarriers = new Queue<Transform>();
+            InactiveStars = new Queue<Transform>();
+            stars = new List<Transform>();
+            for (int i = 0; i < starsPoolSize; i++)
+                stars.Add(CreateGameObject(starPrefab, false).transform);
+            barriers = new List<List<Transform>>();
+            foreach (GameObject prefab in barriersPrefab)
+            {
+                List<Transform> listWays = new List<Transform>();
+                for (int i = 0; i < Mathf.Max(1, prefab.GetComponent<BarrierController>().frequency); i++)
+                    listWays.Add(CreateGameObject(prefab, false).transform);
+                barriers.Add(listWays);
+            }
+        }
+
+        velocity = minVelocity;
+        Speedometer.text = " speed: " + velocity * 2 + "km/h";
+        distance = 0;
+        starsCollected = 0;
+        StarsLabel.text = "" + starsCollected;
+        HighScore = PlayerPrefs.GetInt("HighScore", 0);
+        lifes_count = 3;
+        Lifes[0].localScale = Vector3.one;
+        ShowLifesAnimation();
+        gameOver = false;
+        move = true;
+        EnableButtons(true);
+        screenRightBound = GetScreen.right;
+
+        ActiveBarriers.Clear();
+        foreach (List<Transform> listWays in barriers)
+        {
+            foreach (Transform t in listWays)
+            {
+                t.position = new Vector3(-12.5f, t.position.y);
+                t.gameObject.SetActive(false);
+            }
+        }
+        InactiveStars.Clear();
+        foreach (Transform t in stars)
+        {
+            t.position = new Vector3(-12.5f, t.position.y);
+            t.GetComponent<BarrierController>().Deactivate(true);
+            InactiveStars.Enqueue(t);
+        }
+        List<Vector2> availableIndexes = new List<Vector2>();
+        AreBarriersAvailable(ref availableIndexes);
+        Vector2 first = availableIndexes[Random.Range(0, availableIndexes.Count)];
+        BarrierSpawn(barriers[(int)first.x][(int)first.y], screenRightBound);
+        lastStar = InactiveStars.Dequeue();
+        lastStar.position = new Vector3(screenRightBound, 0);
+        lastStar.localScale = Vector3.one;
+        lastStar.GetComponent<BarrierController>().Deactivate(false);
+
+        PauseMenu.localPosition = Vector3.zero;
+        AchievementsController.Instance.Init();
+        musicButton.Init();
+        soundsButton.Init();
+        AudioController.PlayMusic(BackMusic, Music[Random.Range(0, Music.Length)], true);
+    }
+
+    /// <summary>
+    /// Takes one life and hides its icon (lifes_count is then the icon's index: 2, 1, 0); true
+    /// when none is left.
+    /// </summary>
+    private bool TakeLife()
+    {
+        lifes_count--;
+        HideLifeAnimation();
+        return lifes_count <= 0;
+    }
+
+    /// <summary>
     /// Resets the level for reuse: hides the life icons, empties the barrier queue, zeroes the star
     /// count, returns all stars to the pool and stops the music.
     /// </summary>
@@ -491,7 +582,7 @@ public partial class PlaygroundController : BaseController {
     /// Updates the local flag and GameManager together; with showMenu false, the state changes
     /// without moving the menu.
     /// </summary>
-    public void EnablePause(bool param, bool showMenu)
+    public void EnablePause(bool param, bool showMenu = false)
     {
         pause = param;
         GameManager.Instance.Pause(param);

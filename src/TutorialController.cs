@@ -1,4 +1,5 @@
 using UnityEngine;
+using DG.Tweening;
 
 public partial class TutorialController : MonoBehaviour {
 	public static TutorialController Instance;
@@ -13,6 +14,7 @@ public partial class TutorialController : MonoBehaviour {
 
 	public bool dontShow = false;
 	public UnityEngine.UI.Toggle toggle_btn;
+	private Tween delayedShow;
 
 	public void DontShow()
     {
@@ -47,6 +49,57 @@ public partial class TutorialController : MonoBehaviour {
 	}
 	public void Release() {
 		HideTutorial(0f);
+	}
+	/// <summary>
+	/// Shows the panel for the current race mode after delay seconds; a delayed show is skipped
+	/// while dontShow is set.
+	/// </summary>
+	public void ShowTutorial(float delay) {
+		DropDelayedShow();
+		if (delay > 0) {
+			delayedShow = DOVirtual.DelayedCall(delay, () => {
+				delayedShow = null;
+				if (!dontShow) {
+					Show();
+				}
+			}, false);
+		}
+		else {
+			Show();
+		}
+	}
+	private void Show() {
+		if (Playground2Controller.Instance.GetMode()) {
+			SwitchToSecondMode();
+		}
+		else {
+			SwitchToFirstMode();
+		}
+		isShown = true;
+		EnableObg(false);
+		ExitBack.DOKill();
+		ExitBack.DOFade(1f, 0.5f);
+		Holder.DOKill();
+		Holder.DOScale(Vector3.one, 0.5f).SetEase(Ease.OutBack);
+	}
+	/// <summary>
+	/// Drops a pending delayed show, gives the input back at once and takes the panel away over
+	/// time seconds.
+	/// </summary>
+	public void HideTutorial(float time) {
+		DropDelayedShow();
+		isShown = false;
+		EnableObg(true);
+		ExitBack.DOKill();
+		ExitBack.DOFade(0f, time);
+		Holder.DOKill();
+		Holder.DOScale(Vector3.zero, time);
+	}
+	private void DropDelayedShow() {
+		if (delayedShow != null) {
+			delayedShow.Kill();
+			delayedShow = null;
+		}
 	}
 	private void Hide() {
 		HideTutorial(0.5f);
