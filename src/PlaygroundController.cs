@@ -300,9 +300,9 @@ public partial class PlaygroundController : BaseController {
             }
         }
 
-        // Fires when distance is just under a multiple of SpeedUpStep: with 100, a distance of
-        // 99.02 gives 100.02 % 100 = 0.02 < 0.05.
-        if ((distance + 1) % SpeedUpStep < 0.05) {
+        // Fires on the frame that distance passes just under a multiple of SpeedUpStep: with 100,
+        // a distance of 99.02 gives 100.02 % 100 = 0.02, less than one frame's travel.
+        if ((distance + 1) % SpeedUpStep < velocity * 0.4f * AccDeltaTime) {
             if (!speedIncreased) {
                 IncreaseSpeed();
                 speedIncreased = true;

@@ -28,6 +28,9 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) { objects.Add(go); }
 
+        /// <summary>The scene's objects, active or not, in the order they were made.</summary>
+        public static IEnumerable<GameObject> SceneObjects { get { return objects.Where(InScene).ToArray(); } }
+
         /// <summary>Forgets every object and all engine state, for a new scene.</summary>
         public static void Reset()
         {
@@ -84,10 +87,16 @@ namespace UnityEngine
             return list;
         }
 
-        internal static void ComponentAdded(Component c)
+        /// <summary>Registers a component; Instantiate wakes the copies once their fields are set.</summary>
+        internal static void Adopt(Component c)
         {
             components.Add(c);
             version++;
+        }
+
+        internal static void ComponentAdded(Component c)
+        {
+            Adopt(c);
             if (loaded && InScene(c.gameObject) && c.gameObject.activeInHierarchy) Activate(c);
         }
 

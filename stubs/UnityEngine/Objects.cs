@@ -311,6 +311,7 @@ namespace UnityEngine
                 var nc = (Component)Activator.CreateInstance(c.GetType(), true);
                 nc.gameObject = go;
                 go.components.Add(nc);
+                Engine.Adopt(nc);
                 map[c] = nc;
             }
             foreach (Transform child in from.children) CopyTree(child, go.transform, map);
