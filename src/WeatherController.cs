@@ -118,9 +118,9 @@ public class WeatherController : MonoBehaviour
 	}
 	public void Init()
 	{
-		UpdateWeatherConditions();
 		if(CloudsCtr)
 			CloudsCtr.Init();
+		UpdateWeatherConditions();
 	}
 	void Timelapse()
 	{
@@ -252,6 +252,7 @@ public class WeatherController : MonoBehaviour
 	}
 	public TimePeriod GetTimePeriod(float hour, float minutes)
 	{
+		hour += minutes;
 		if(hour >= EarlyInTheMorning.start && hour < EarlyInTheMorning.end)
 			return TimePeriod.EarlyInTheMorning;
 		if(hour >= Morning.start && hour < Morning.end)

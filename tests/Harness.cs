@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -25,6 +26,9 @@ public sealed class Game
         Engine.Out = output;
         HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + proxyPort);
         UnityEngine.Random.InitState(seed);
+        // A new process starts AudioController with sound and music on at full volume.
+        foreach (FieldInfo f in typeof(AudioController).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+            if (f.FieldType == typeof(bool) || f.FieldType == typeof(float)) f.SetValue(null, f.FieldType == typeof(bool) ? (object)true : 1f);
         Session = Session.Start();
     }
 
