@@ -81,7 +81,9 @@ public partial class PrisesController : MonoBehaviour {
 	/// Takes the podium away; it reads no face renderer, so Init can call it before they exist.
 	/// </summary>
 	public void Release() {
-		WinnersAnim.Kill();
+		if (WinnersAnim != null) {
+			WinnersAnim.Kill();
+		}
 		congratulated = false;
 		Color col = Background.color;
 		col.a = 0;

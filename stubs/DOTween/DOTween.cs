@@ -12,7 +12,7 @@ namespace DG.Tweening
     public delegate void TweenCallback();
     public delegate void TweenCallback<in T>(T value);
 
-    public enum Ease { Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, OutCubic, OutQuint, OutExpo, InOutCirc, OutBack, OutElastic }
+    public enum Ease { Linear, OutSine, OutQuad, OutQuint, OutExpo, InOutCirc, OutBack, OutElastic }
     public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
     public enum LogBehaviour { Default, Verbose, ErrorsOnly }
 
@@ -217,7 +217,6 @@ namespace DG.Tweening
         public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = delay; return t; }
         /// <summary>-1 loops forever.</summary>
         public static T SetLoops<T>(this T t, int loops) where T : Tween { t.loops = loops; return t; }
-        public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { t.independent = isIndependentUpdate; return t; }
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { t.onStart = action; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
     }
@@ -241,12 +240,7 @@ namespace DG.Tweening
             switch (ease)
             {
                 case Ease.Linear: return p;
-                case Ease.InSine: return 1 - (float)Math.Cos(p * Math.PI / 2);
                 case Ease.OutSine: return (float)Math.Sin(p * Math.PI / 2);
-                case Ease.InOutSine: return -((float)Math.Cos(Math.PI * p) - 1) / 2;
-                case Ease.InQuad: return p * p;
-                case Ease.InOutQuad: return p < 0.5f ? 2 * p * p : 1 - (float)Math.Pow(-2 * p + 2, 2) / 2;
-                case Ease.OutCubic: return 1 - (float)Math.Pow(1 - p, 3);
                 case Ease.OutQuint: return 1 - (float)Math.Pow(1 - p, 5);
                 case Ease.OutExpo: return 1 - (float)Math.Pow(2, -10 * p);
                 case Ease.InOutCirc:

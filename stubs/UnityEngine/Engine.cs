@@ -305,10 +305,9 @@ namespace UnityEngine
         public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : frameDelta; } }
         public static float smoothDeltaTime { get { return frameDelta; } }
         public static float fixedDeltaTime = 0.02f;
-        public static float fixedTime { get; private set; }
+        static float fixedTime;
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static int frameCount { get { return Engine.Frame; } }
 
         /// <summary>0 stops scaled time, fixed steps and physics.</summary>
         public static float timeScale = 1;
@@ -338,7 +337,7 @@ namespace UnityEngine
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
-    public enum KeyCode { None = 0, Escape = 27, Space = 32 }
+    public enum KeyCode { None = 0, Escape = 27 }
 
     public struct Touch
     {
@@ -395,7 +394,7 @@ namespace UnityEngine
         public static int height = 720;
     }
 
-    public enum RuntimePlatform { OSXEditor, WindowsEditor, Android, IPhonePlayer, WP8Player, LinuxPlayer }
+    public enum RuntimePlatform { Android = 11, IPhonePlayer = 8 }
 
     public static class Application
     {

@@ -79,7 +79,6 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         public float intensity = 1;
-        public Color color = Color.white;
     }
 
     /// <summary>A sound with a name and a length in seconds; nothing is heard.</summary>
@@ -229,8 +228,6 @@ namespace UnityEngine
             bools[parameter] = value;
             if (value && !before) Begin(parameter);
         }
-
-        public bool GetBool(string parameter) { return bools.TryGetValue(parameter, out bool v) && v; }
 
         void Begin(string parameter)
         {

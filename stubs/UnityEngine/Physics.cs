@@ -10,7 +10,6 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public bool isTrigger;
-        public PhysicsMaterial2D sharedMaterial;
 
         /// <summary>The body this collider moves with: its own object's or an ancestor's.</summary>
         public Rigidbody2D attachedRigidbody
@@ -53,8 +52,6 @@ namespace UnityEngine
         }
     }
 
-    public enum ForceMode2D { Force, Impulse }
-
     public class Rigidbody2D : Component
     {
         public Vector2 velocity;
@@ -62,15 +59,10 @@ namespace UnityEngine
         public float gravityScale = 1;
         public Vector2 centerOfMass;
         public bool fixedAngle;
-        public bool isKinematic;
         [NonSerialized] internal Vector2 force;
 
-        /// <summary>A force acts over the next fixed step; an impulse changes the velocity at once.</summary>
-        public void AddForce(Vector2 f, ForceMode2D mode = ForceMode2D.Force)
-        {
-            if (mode == ForceMode2D.Impulse) velocity += f / mass;
-            else force += f;
-        }
+        /// <summary>The force acts over the next fixed step.</summary>
+        public void AddForce(Vector2 f) { force += f; }
     }
 
     public struct JointMotor2D
@@ -79,12 +71,7 @@ namespace UnityEngine
         public float maxMotorTorque;
     }
 
-    public class Joint2D : Behaviour
-    {
-        public Rigidbody2D connectedBody;
-    }
-
-    public class HingeJoint2D : Joint2D
+    public class HingeJoint2D : Behaviour
     {
         public JointMotor2D motor;
         public bool useMotor;
@@ -94,11 +81,7 @@ namespace UnityEngine
 
     public class WheelJoint2D : HingeJoint2D { }
 
-    public class PhysicsMaterial2D : Object
-    {
-        public float friction = 0.4f;
-        public float bounciness;
-    }
+    public class PhysicsMaterial2D : Object { }
 
     public class Collision2D
     {
@@ -185,14 +168,13 @@ namespace UnityEngine
             foreach (Rigidbody2D body in Engine.Live<Rigidbody2D>())
             {
                 if (!body.gameObject.activeInHierarchy) { body.force = Vector2.zero; continue; }
-                if (!body.isKinematic)
-                    body.velocity += (gravity * body.gravityScale + body.force / body.mass) * dt;
+                body.velocity += (gravity * body.gravityScale + body.force / body.mass) * dt;
                 body.force = Vector2.zero;
                 Transform t = body.transform;
                 float oldBottom = Bottom(body, colliders, bodyOf);
                 Vector3 p = t.position;
                 t.position = new Vector3(p.x + body.velocity.x * dt, p.y + body.velocity.y * dt, p.z);
-                if (body.isKinematic || body.velocity.y > 0 || float.IsInfinity(oldBottom)) continue;
+                if (body.velocity.y > 0 || float.IsInfinity(oldBottom)) continue;
                 float newBottom = Bottom(body, colliders, bodyOf), land = float.NegativeInfinity;
                 foreach (Collider2D c in colliders)
                 {
@@ -243,11 +225,11 @@ namespace UnityEngine
             }
             var previous = touching;
             touching = now;
-            foreach (var pair in now) if (!previous.Contains(pair)) Notify(pair, "OnTriggerEnter2D", bodyOf);
-            foreach (var pair in previous) if (!now.Contains(pair)) Notify(pair, "OnTriggerExit2D", null);
+            foreach (var pair in now) if (!previous.Contains(pair)) Notify(pair, "OnTriggerEnter2D");
+            foreach (var pair in previous) if (!now.Contains(pair)) Notify(pair, "OnTriggerExit2D");
         }
 
-        static void Notify((Collider2D a, Collider2D b) pair, string message, Dictionary<Collider2D, Rigidbody2D> bodyOf)
+        static void Notify((Collider2D a, Collider2D b) pair, string message)
         {
             Tell(pair.a, pair.b, message);
             Tell(pair.b, pair.a, message);

@@ -28,7 +28,6 @@ namespace UnityEngine.UI
     public class Text : MonoBehaviour
     {
         public string text = "";
-        public Color color = Color.white;
     }
 
     /// <summary>onValueChanged fires whenever isOn changes.</summary>
