@@ -12,25 +12,26 @@ namespace DG.Tweening
         static Vector3 Lerp(Vector3 a, Vector3 b, float p) { return a + (b - a) * p; }
         static readonly System.Random shaking = new System.Random(7);
 
-        public static Tweener DOMoveY(this Transform t, float endValue, float duration)
+        /// <summary>A tween of one number of the target, read when it starts and written as it goes.</summary>
+        static Tweener To(object target, float duration, Func<float> get, Action<float> set, float endValue)
         {
             float from = 0;
-            return new Tweener(t, duration, () => from = t.position.y,
-                p => { Vector3 v = t.position; v.y = Lerp(from, endValue, p); t.position = v; });
+            return new Tweener(target, duration, () => from = get(), p => set(Lerp(from, endValue, p)));
+        }
+
+        public static Tweener DOMoveY(this Transform t, float endValue, float duration)
+        {
+            return To(t, duration, () => t.position.y, y => t.position = new Vector3(t.position.x, y, t.position.z), endValue);
         }
 
         public static Tweener DOLocalMoveX(this Transform t, float endValue, float duration)
         {
-            float from = 0;
-            return new Tweener(t, duration, () => from = t.localPosition.x,
-                p => { Vector3 v = t.localPosition; v.x = Lerp(from, endValue, p); t.localPosition = v; });
+            return To(t, duration, () => t.localPosition.x, x => t.localPosition = new Vector3(x, t.localPosition.y, t.localPosition.z), endValue);
         }
 
         public static Tweener DOLocalMoveY(this Transform t, float endValue, float duration)
         {
-            float from = 0;
-            return new Tweener(t, duration, () => from = t.localPosition.y,
-                p => { Vector3 v = t.localPosition; v.y = Lerp(from, endValue, p); t.localPosition = v; });
+            return To(t, duration, () => t.localPosition.y, y => t.localPosition = new Vector3(t.localPosition.x, y, t.localPosition.z), endValue);
         }
 
         public static Tweener DOScale(this Transform t, Vector3 endValue, float duration)
@@ -105,9 +106,7 @@ namespace DG.Tweening
 
         public static Tweener DOFade(this SpriteRenderer r, float endValue, float duration)
         {
-            float from = 0;
-            return new Tweener(r, duration, () => from = r.color.a,
-                p => { Color c = r.color; c.a = Lerp(from, endValue, p); r.color = c; });
+            return To(r, duration, () => r.color.a, a => r.color = new Color(r.color.r, r.color.g, r.color.b, a), endValue);
         }
 
         public static Tweener DOColor(this SpriteRenderer r, Color endValue, float duration)
@@ -124,8 +123,7 @@ namespace DG.Tweening
 
         public static Tweener DOIntensity(this Light l, float endValue, float duration)
         {
-            float from = 0;
-            return new Tweener(l, duration, () => from = l.intensity, p => l.intensity = Lerp(from, endValue, p));
+            return To(l, duration, () => l.intensity, i => l.intensity = i, endValue);
         }
 
         static Color Mix(Color a, Color b, float p)
