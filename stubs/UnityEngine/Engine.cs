@@ -110,10 +110,20 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The components of root and of its descendants that are active themselves, whatever root's own state.</summary>
+        static void Subtree(Transform t, List<Component> found, bool root = true)
+        {
+            if (!root && !t.gameObject.activeSelfValue) return;
+            found.AddRange(t.gameObject.components);
+            foreach (Transform child in t.children.ToArray()) Subtree(child, found, false);
+        }
+
         internal static void HierarchyActivated(GameObject root, bool active)
         {
             if (!loaded || !InScene(root)) return;
-            foreach (Component c in root.GetComponentsInChildren<Component>(false))
+            var found = new List<Component>();
+            Subtree(root.transform, found);
+            foreach (Component c in found)
             {
                 if (active) Activate(c);
                 else
