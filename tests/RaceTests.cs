@@ -22,8 +22,11 @@ public class RaceTests
     public void BabyRaceDrivesInCountsDownAndRunsWithTheCameraOnThePlayer()
     {
         var game = Race(false);
+        Assert.Contains("one-shot plays Ready", game.Run("wait 8"));
+        game.Run("back", "wait 1", "tap Menu", "wait 3", "tap CharacterSelectMenuBaby", "wait 1", "tap Play2");
         string start = game.Run("wait 1.5");
         Assert.Contains("analytics: screen Baby Racing", start);
+        Assert.DoesNotContain("Steady", start);
         var riders = Enumerable.Range(0, 5).Select(i => Rider(game, i)).Where(r => r.activeInHierarchy).ToArray();
         Assert.Equal(4, riders.Length);
         Assert.Single(riders, r => r.transform.position.x > -10);

@@ -136,6 +136,7 @@ namespace UnityEngine
 
         internal static void BehaviourEnabled(Behaviour behaviour, bool enabled)
         {
+            if (!enabled) behaviour.OnActivated(false);
             if (behaviour is MonoBehaviour b && loaded && b.awoken && InScene(b.gameObject) && b.gameObject.activeInHierarchy)
                 Send(b, enabled ? "OnEnable" : "OnDisable");
         }

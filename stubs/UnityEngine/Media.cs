@@ -263,5 +263,15 @@ namespace UnityEngine
         }
 
         void Fire(AnimationEvent e) { Engine.SendToObject(gameObject, e.functionName, e.intParameter); }
+
+        /// <summary>Disabled or made inactive, an Animator goes back to its default state.</summary>
+        internal override void OnActivated(bool active)
+        {
+            if (active) return;
+            playing = null;
+            bools.Clear();
+            state = null;
+            loopTime = 0;
+        }
     }
 }

@@ -139,7 +139,7 @@ namespace UnityEngine
         public Collider2D collider2D { get { return gameObject.collider2D; } }
         public Renderer renderer { get { return gameObject.renderer; } }
 
-        /// <summary>Called by the engine when the component's object becomes active or inactive.</summary>
+        /// <summary>Called by the engine when the component's object becomes active or inactive, and when a Behaviour is disabled.</summary>
         internal virtual void OnActivated(bool active) { }
     }
 
