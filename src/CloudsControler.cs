@@ -59,7 +59,7 @@ public class CloudsControler : MonoBehaviour
 	}
 	public void SetCloudsParams(Color col, Vector2 scale, bool shadow, float transitionTime = 0)
 	{
-		if(CloudsColor != col)
+		if(CloudsColor != col || CloudsScale != scale || Shadow != shadow)
 		{
 			CloudsColor = col;
 			CloudsScale = scale;

@@ -2,6 +2,8 @@
 // the no-ads purchase and the store links.
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Http;
 using System.Reflection;
 using OnePF;
 using UnityEngine;
@@ -10,17 +12,25 @@ using Xunit;
 public class ServiceTests
 {
     [Fact]
-    public void StormFromTheServerRainsAndFlashesInTheRace()
+    public void WeatherFromTheServerScalesTheCloudsAndAStormRainsAndFlashes()
     {
         string data = Path.GetTempFileName();
-        File.WriteAllText(data, "127.0.0.1 51.5 -0.1 11d Stormy\n");
+        File.WriteAllText(data, "127.0.0.1 51.5 -0.1 03d Cloudy\n");
         using (var server = new WeatherServer.Server(data))
         {
             var game = new Game(null, 1, server.Start());
-            string menu = game.Run("wait 4");
-            Assert.DoesNotContain("weather randomiser", menu);
-            Assert.Equal(WeatherController.WeatherConditions.Thunderstorm, WeatherController.Instance.Weather);
+            Assert.DoesNotContain("weather randomiser", game.Run("wait 4"));
+            Assert.Equal(WeatherController.WeatherConditions.Clouds, WeatherController.Instance.Weather);
+            game.Run("tap CharacterSelectMenuBaby", "wait 1", "tap Play2", "wait 1");
+            Assert.InRange(game.Value("RaceCloud(Clone)", "scale"), 1.1f, 1.4f);
 
+            File.WriteAllText(data, "10.9.9.9 0 0 11d Stormy\n"); // any place: the location found stays
+            using (var storm = new WeatherServer.Server(data))
+            {
+                HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + storm.Start());
+                game.Run("back", "wait 1", "tap Menu", "wait 3");
+            }
+            Assert.Equal(WeatherController.WeatherConditions.Thunderstorm, WeatherController.Instance.Weather);
             string race = game.Run("tap CharacterSelectMenuBaby", "wait 1", "tap Play2", "wait 1");
             Assert.Contains("particles: HeavyRain plays", race);
             Assert.Contains("BackMusic plays Rain (loop True", race);
@@ -29,9 +39,6 @@ public class ServiceTests
             Assert.Equal(50 / 255f, game.Get<SpriteRenderer>("RaceCloud(Clone)").color.r, 2);
             Assert.Contains("particles: Thunderbolt", game.Run("wait 20"));
         }
-
-        var offline = new Game();
-        Assert.Contains("weather randomiser", offline.Run("wait 4"));
     }
 
     [Fact]

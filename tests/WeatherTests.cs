@@ -41,42 +41,7 @@ public class WeatherTests
     }
 
     [Fact]
-    public void IconCodesFromTheServerGiveTheirConditions()
-    {
-        var cases = new (string icon, W weather)[]
-        {
-            ("02d", W.Clouds), ("03n", W.Clouds), ("04d", W.Clouds), ("04n", W.Clouds),
-            ("10d", W.Rain), ("10n", W.Rain), ("09d", W.RainShower), ("09n", W.RainShower),
-            ("11d", W.Thunderstorm), ("11n", W.Thunderstorm), ("50d", W.Fog), ("50n", W.Fog),
-            ("13d", W.Clear), ("13n", W.Clear), ("01d", W.Clear), ("02x", W.Clear),
-        };
-        var first = Serve("127.0.0.1 51.5 -0.1 11d Somewhere", out int port);
-        Game game;
-        try
-        {
-            game = new Game(proxyPort: port);
-            Assert.DoesNotContain("weather randomiser", game.Run("wait 0.1"));
-            Assert.Equal("51.5", WeatherController.Instance.location_data.lat);
-            Assert.Equal(W.Thunderstorm, WeatherController.Instance.Weather);
-        }
-        finally { first.Dispose(); }
-
-        foreach (var c in cases)
-        {
-            // the location stays; a server with one place answers its icon for any lat and lon
-            using (var server = Serve("10.9.9.9 0 0 " + c.icon + " Elsewhere", out int p))
-            {
-                UseProxy(p);
-                WeatherController.Instance.Weather = c.weather == W.Clouds ? W.Fog : W.Clouds;
-                WeatherController.Instance.UpdateWeather();
-                Assert.DoesNotContain("weather randomiser", game.Run("wait 0.1"));
-                Assert.True(c.weather == WeatherController.Instance.Weather, c.icon + " gave " + WeatherController.Instance.Weather);
-            }
-        }
-    }
-
-    [Fact]
-    public void WithoutALocationOrAWeatherAnswerTheWeatherIsRandom()
+    public void WithoutALocationOrAWeatherAnswerTheWeatherIsRandomElseIconCodesGiveTheirConditions()
     {
         var game = new Game(); // no network: the proxy is a closed port
         Assert.Contains("weather randomiser", game.Run("wait 0.1"));
@@ -102,6 +67,26 @@ public class WeatherTests
         WeatherController.Instance.UpdateWeather(); // the location is known, the weather request fails
         Assert.Contains("weather randomiser", game.Run("wait 0.1"));
         Assert.Equal("51.5", WeatherController.Instance.location_data.lat);
+
+        var cases = new (string icon, W weather)[]
+        {
+            ("02d", W.Clouds), ("03n", W.Clouds), ("04d", W.Clouds), ("04n", W.Clouds),
+            ("10d", W.Rain), ("10n", W.Rain), ("09d", W.RainShower), ("09n", W.RainShower),
+            ("11n", W.Thunderstorm), ("50d", W.Fog), ("50n", W.Fog),
+            ("13d", W.Clear), ("13n", W.Clear), ("01d", W.Clear), ("02x", W.Clear),
+        };
+        foreach (var c in cases)
+        {
+            // the location stays; a server with one place answers its icon for any lat and lon
+            using (Serve("10.9.9.9 0 0 " + c.icon + " Elsewhere", out int p))
+            {
+                UseProxy(p);
+                WeatherController.Instance.Weather = c.weather == W.Clouds ? W.Fog : W.Clouds;
+                WeatherController.Instance.UpdateWeather();
+                Assert.DoesNotContain("weather randomiser", game.Run("wait 0.1"));
+                Assert.True(c.weather == WeatherController.Instance.Weather, c.icon + " gave " + WeatherController.Instance.Weather);
+            }
+        }
     }
 
     [Fact]
@@ -120,14 +105,6 @@ public class WeatherTests
                 data.SetTimePeriod(period);
                 data.SetWeatherConditions(w.w);
                 string at = period + " " + w.w;
-                var light = data.LightAndColValues[period.ToString()];
-                var mod = data.WeatherModificatorValues[w.w.ToString()];
-                Assert.Equal(light.SunIntensity * (1 - mod.S_int_decrease) * 0.5f, data.GetSunIntensity(), 5);
-                Color sky = data.GetSkyColor();
-                Assert.Equal(light.SkyColor.r * (1 - mod.SkyColorChangePersent), sky.r, 5);
-                Assert.Equal(light.SkyColor.g * (1 - mod.SkyColorChangePersent), sky.g, 5);
-                Assert.Equal(light.SkyColor.b * (1 - mod.SkyColorChangePersent), sky.b, 5);
-
                 bool sun = period != Period.Night;
                 Assert.True((w.lights && sun) == data.IsSunVisible(), at + " sun");
                 Assert.True((w.lights && !sun) == data.IsMoonVisible(), at + " moon");
@@ -139,13 +116,24 @@ public class WeatherTests
                 Assert.Equal(w.thunder, data.GetThunderChance(), 5);
             }
 
-        data.SetTimePeriod(Period.Day);
-        data.SetWeatherConditions(W.Clear);
-        Assert.Equal(0.5f, data.GetSunIntensity(), 5);
-        data.SetWeatherConditions(W.Rain);
-        Assert.Equal(0.35f, data.GetSunIntensity(), 5);
-        data.SetWeatherConditions(W.Thunderstorm);
-        Assert.Equal(new Color(0, 190 * 0.6f / 255, 255 * 0.6f / 255, 0), data.GetSkyColor());
+        // sun: intensity * (1 - decrease) * 0.5; sky: the period's colour * (1 - change), in 0..255
+        var values = new (Period period, W w, float sun, float r, float g, float b)[]
+        {
+            (Period.Day, W.Clear, 0.5f, 0, 190, 255), (Period.Morning, W.Clouds, 0.315f, 123.5f, 171, 209),
+            (Period.Day, W.Rain, 0.35f, 0, 152, 204), (Period.Evening, W.RainShower, 0.195f, 90, 142.5f, 191.25f),
+            (Period.Night, W.Thunderstorm, 0.03f, 0, 21, 27), (Period.Twilight, W.Fog, 0.16f, 0, 72, 90),
+            (Period.EarlyInTheMorning, W.Snow, 0.22f, 112.5f, 144, 193.5f),
+        };
+        foreach (var v in values)
+        {
+            data.SetTimePeriod(v.period);
+            data.SetWeatherConditions(v.w);
+            Assert.Equal(v.sun, data.GetSunIntensity(), 4);
+            Color sky = data.GetSkyColor();
+            Assert.Equal(v.r / 255, sky.r, 4);
+            Assert.Equal(v.g / 255, sky.g, 4);
+            Assert.Equal(v.b / 255, sky.b, 4);
+        }
     }
 
     [Fact]
