@@ -400,7 +400,7 @@ public static class Scene
             string rider = Riders[i + 1];
             screen.characters[i] = new AchievementsController.Character
             {
-                spriteRenderer = Sprite("Unlock" + i, a, -3 + 2 * i, 1, 0).GetComponent<SpriteRenderer>(),
+                spriteRenderer = Picture(Node("Unlock" + i, a, -3 + 2 * i, 1), rider + "Locked", 0),
                 sprites = new[] { Art(rider + "Locked"), Art(rider) },
             };
         }

@@ -21,7 +21,7 @@ public class ArcadeTests
     /// <summary>Runs until the game-over screen is up, at most a minute.</summary>
     static void RunOut(Game game)
     {
-        for (int i = 0; i < 60 && game.Get<Text>("GameoverLabel").text == ""; i++) game.Run("wait 1");
+        for (int i = 0; i < 60 && game.Find("GameOverScreen").transform.position.y > 5; i++) game.Run("wait 1");
         game.Run("wait 1");
     }
 
@@ -68,14 +68,27 @@ public class ArcadeTests
         RunOut(game);
         game.Run("tap Menu", "wait 2");
         Assert.Contains("layout: Menu", game.Run("show"));
+
+        PlayerPrefs.SetInt("HighScore", 99); // below the high score: Game Over, and the high score is kept
+        game.Run("tap Play", "wait 1.5");
+        RunOut(game);
+        over = game.Run("show");
+        Assert.Contains("GameoverLabel: Game Over", over);
+        Assert.Contains("HighScoreLabel: High score 99", over);
+        Assert.Equal(0, game.Value("NewHighScore", "scale"));
+        Assert.Equal(99, PlayerPrefs.GetInt("HighScore"));
     }
 
     [Fact]
     public void StarsOpenCharactersAndTheLastOneIsWellDone()
     {
         var game = Arcade(2);
-        while (Stars(game) < 3) Hop(game);
+        for (int i = 0; i < 10 && Stars(game) < 3; i++) Hop(game);
         Assert.Contains("sprite Max", game.Show("OpenedCharacter"));
+        game.Run("tap Achievements", "wait 3");
+        Assert.Contains("sprite Max,", game.Show("Unlock0"));
+        for (int i = 1; i < 4; i++) Assert.Contains("sprite " + Scene.Riders[i + 1] + "Locked", game.Show("Unlock" + i));
+        game.Run("tap Continue", "wait 2");
         for (int i = 0; i < 10 && Stars(game) < 12; i++) Hop(game);
         Assert.True(Stars(game) >= 12);
 
@@ -137,19 +150,5 @@ public class ArcadeTests
         Assert.Contains(" speed: 52km/h", game.Run("show"));
         game.Run("tap SpeedUp");
         Assert.Contains(" speed: 52km/h", game.Run("show"));
-    }
-
-    [Fact]
-    public void AScoreBelowTheHighScoreIsGameOverAndKeepsIt()
-    {
-        var game = Game.AtMenu();
-        PlayerPrefs.SetInt("HighScore", 99);
-        game.Run("tap Play", "wait 1.5");
-        RunOut(game);
-        string over = game.Run("show");
-        Assert.Contains("GameoverLabel: Game Over", over);
-        Assert.Contains("HighScoreLabel: High score 99", over);
-        Assert.Equal(0, game.Value("NewHighScore", "scale"));
-        Assert.Equal(99, PlayerPrefs.GetInt("HighScore"));
     }
 }
