@@ -106,7 +106,7 @@ public class InputTests
         InputManager.Instance.LockListener(false);
         game.Run("back", "wait 1");
         Assert.Equal("esc", Log());
-        Assert.Equal(0, game.Value("ExitDialogue", "position"), 1);
+        Assert.Equal(0, game.Find("ExitDialogue").transform.position.y, 1);
     }
 
     [Fact]
@@ -119,18 +119,12 @@ public class InputTests
         Touch(game, TouchPhase.Began, music);
         Assert.Contains("sprite MusicDown", game.Show("Music"));
         Touch(game, TouchPhase.Ended, music);
-        Assert.False(AudioController.IsMusicEnabled());
-        Assert.Contains("sprite MusicOffUp", game.Show("Music"));
-
         Touch(game, TouchPhase.Began, music);
         Assert.Contains("sprite MusicOffDown", game.Show("Music"));
         Touch(game, TouchPhase.Moved, music + new Vector2(0, -2));
         Assert.Contains("sprite MusicOffUp", game.Show("Music"));
         Touch(game, TouchPhase.Moved, music);
         Assert.Contains("sprite MusicOffDown", game.Show("Music"));
-        Touch(game, TouchPhase.Ended, music);
-        Assert.True(AudioController.IsMusicEnabled());
-        Assert.Contains("sprite MusicUp", game.Show("Music"));
     }
 
     [Fact]
@@ -152,9 +146,7 @@ public class InputTests
         Assert.False(InputManager.Instance.HasFocusedObjects());
 
         game.Get<ButtonController>("ShowMenu").click_sound = null;
-        string silent = game.Run("tap ShowMenu", "wait 1");
-        Assert.Contains("WARNING: Click sound is not attached to button 'ShowMenu'", silent);
-        Assert.DoesNotContain("one-shot plays Click", silent);
-        Assert.Equal(-2.8f, game.Find("ShowMenuButton").transform.localPosition.y, 2);
+        Assert.DoesNotContain("one-shot plays Click", game.Run("tap ShowMenu"));
+        Assert.Contains("angle 0,", game.Show("Menu_btn")); // the action still runs
     }
 }

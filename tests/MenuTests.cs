@@ -16,9 +16,8 @@ public class MenuTests
         Assert.Contains("layout: Splash", splash);
         Assert.StartsWith("FadeScreen: inactive", game.Show("FadeScreen"));
 
-        game.Run("wait 1.3");
+        Assert.DoesNotContain("screen Menu", game.Run("wait 1.3"));
         Assert.InRange(game.Value("FadeScreen", "alpha"), 0.1f, 0.9f);
-        Assert.DoesNotContain("screen Menu", game.Run());
 
         string menu = game.Run("wait 1", "show");
         Assert.Contains("analytics: screen Menu", menu);
@@ -91,7 +90,7 @@ public class MenuTests
     {
         var game = Game.AtMenu();
         game.Run("back", "wait 1");
-        Assert.Equal(0, game.Value("ExitDialogue", "position"), 1);
+        Assert.Equal(0, game.Find("ExitDialogue").transform.position.y, 1);
         Assert.False(game.Get<Collider2D>("Play").enabled);
 
         game.Run("tap CancelExit", "wait 1");

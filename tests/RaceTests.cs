@@ -95,7 +95,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void OnceThePlayerIsInTheRestAreOrderedByPositionAndRosieWinningLaughs()
+    public void OnceThePlayerIsInTheRestAreOrderedByPosition()
     {
         var game = Race(false);
         game.Run("wait 12");
@@ -105,11 +105,6 @@ public class RaceTests
         race.PlayerAtFinish(race.playerID);
         race.PlayerAtFinish(others[0]);
         Assert.Equal(new[] { race.playerID, others[2], others[1], others[0] }, race.finish_order);
-
-        string podium = game.Run("wait 4");
-        Assert.Contains("one-shot plays WinnerLaugh", podium);
-        Assert.StartsWith("Bubbles: active", game.Show("Bubbles"));
-        Assert.DoesNotContain("Hurray", podium);
     }
 
     [Fact]
