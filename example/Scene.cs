@@ -84,9 +84,9 @@ public static class Scene
 
     static AudioSource Source(string name, Transform parent) { return Node(name, parent).AddComponent<AudioSource>(); }
 
-    static ParticleSystem Particles(string name, Transform parent, bool playOnAwake = false, bool loop = true, float x = 0, float y = 0)
+    static ParticleSystem Particles(string name, Transform parent, bool playOnAwake = false, bool loop = true)
     {
-        GameObject go = Node(name, parent, x, y);
+        GameObject go = Node(name, parent);
         go.AddComponent<Renderer>();
         var p = go.AddComponent<ParticleSystem>();
         p.playOnAwake = playOnAwake;

@@ -55,7 +55,7 @@ public class LibraryTests
     // A frame, then the tweens, as GameManager does.
     static void Run(float dt) { Engine.Step(dt); GTransitions.Update(); }
 
-    static void Same(Vector3 e, Vector3 a) { Assert.True(e == a, e + " != " + a); }
+    static void Same(Vector3 e, Vector3 a) { Assert.Equal((e.x, e.y, e.z), (a.x, a.y, a.z)); }
 
     [Fact]
     public void VolumeAndEnableReachOnlyTrackedSourcesAndKeepTheLevel()

@@ -3,6 +3,7 @@
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Period = WeatherController.TimePeriod;
@@ -136,6 +137,8 @@ public class WeatherTests
         }
     }
 
+    static bool On(Component c) { return (bool)typeof(GameObject).GetField("activeSelfValue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c.gameObject); }
+
     [Fact]
     public void UpdateWeatherConditionsLightsTheRaceAndMovesTheSunAndMoonLeftToRight()
     {
@@ -157,11 +160,11 @@ public class WeatherTests
             Assert.Equal(data.GetSkyColor(), weather.ActionCamera.backgroundColor);
             Assert.Equal(data.GetSunIntensity(), weather.GeneralLight.intensity, 5);
             Assert.Equal(data.GetForegroundIntensity(), weather.ForegroundLight.intensity, 5);
-            Assert.True(data.IsSunVisible() == weather.Sun_obj.gameObject.activeSelf, at + " sun");
-            Assert.True(data.IsMoonVisible() == weather.Moon_obj.gameObject.activeSelf, at + " moon");
-            Assert.True(data.IsMoonVisible() == weather.Stars_particle.gameObject.activeSelf, at + " stars");
+            Assert.True(data.IsSunVisible() == On(weather.Sun_obj), at + " sun");
+            Assert.True(data.IsMoonVisible() == On(weather.Moon_obj), at + " moon");
+            Assert.True(data.IsMoonVisible() == On(weather.Stars_particle), at + " stars");
             foreach (var p in weather.WeatherParticlesList)
-                Assert.True((p.key == data.GetWeatherEffect()) == p.value.gameObject.activeSelf, at + " " + p.key);
+                Assert.True((p.key == data.GetWeatherEffect()) == On(p.value), at + " " + p.key);
             Assert.True(data.GetThunderChance() > 0 == weather.ThunderCtr.GetComponent<Animator>().enabled, at + " thunder");
         }
 

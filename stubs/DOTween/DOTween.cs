@@ -14,7 +14,7 @@ namespace DG.Tweening
 
     public enum Ease { Linear, OutSine, OutQuad, OutQuint, OutExpo, InOutCirc, OutBack, OutElastic }
     public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
-    public enum LogBehaviour { Default, Verbose, ErrorsOnly }
+    public enum LogBehaviour { Verbose }
 
     public abstract class Tween
     {
@@ -27,7 +27,6 @@ namespace DG.Tweening
         internal bool killed, started, completed;
         internal float elapsed;
         internal int loop;
-        internal Sequence parent;
 
         /// <summary>Reads the start values.</summary>
         internal abstract void Begin();
@@ -117,7 +116,6 @@ namespace DG.Tweening
         public Sequence Insert(float at, Tween t)
         {
             TweenManager.Remove(t);
-            t.parent = this;
             parts.Add(new KeyValuePair<float, Tween>(at, t));
             lastStart = at;
             duration = Math.Max(duration, at + Length(t));
@@ -192,8 +190,8 @@ namespace DG.Tweening
         public static Sequence Sequence() { return new Sequence(); }
 
         /// <summary>Stops the tweens of that target without completing them.</summary>
-        public static int Kill(object target, bool complete = false) { return TweenManager.Kill(t => Equals(t.target, target)); }
-        public static int KillAll(bool complete = false) { return TweenManager.Kill(t => true); }
+        public static int Kill(object target) { return TweenManager.Kill(t => Equals(t.target, target)); }
+        public static int KillAll() { return TweenManager.Kill(t => true); }
     }
 
     public static class DOVirtual
@@ -224,7 +222,7 @@ namespace DG.Tweening
     public static class TweenExtensions
     {
         /// <summary>Stops the tween without completing it.</summary>
-        public static void Kill(this Tween t, bool complete = false)
+        public static void Kill(this Tween t)
         {
             if (t == null) return;
             t.killed = true;

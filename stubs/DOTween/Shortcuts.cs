@@ -132,6 +132,6 @@ namespace DG.Tweening
         }
 
         /// <summary>Stops the tweens of this component without completing them.</summary>
-        public static int DOKill(this Component target, bool complete = false) { return DOTween.Kill(target, complete); }
+        public static int DOKill(this Component target) { return DOTween.Kill(target); }
     }
 }

@@ -6,8 +6,8 @@ using UnityEngine;
 
 public class AdmobAd
 {
-    public enum BannerAdType { Banner, SmartBanner, MediumRectangle, FullBanner, Leaderboard }
-    public enum AdLayout { TopLeft, TopCenter, TopRight, MiddleLeft, MiddleCenter, MiddleRight, BottomLeft, BottomCenter, BottomRight }
+    public enum BannerAdType { SmartBanner }
+    public enum AdLayout { BottomCenter }
 
     static readonly AdmobAd instance = new AdmobAd();
     public static AdmobAd Instance() { return instance; }
@@ -29,7 +29,7 @@ public class AdmobAd
     public Vector2 GetAdSizeInPixels(BannerAdType type)
     {
         Asked("GetAdSizeInPixels " + type);
-        return type == BannerAdType.MediumRectangle ? new Vector2(300, 250) : new Vector2(320, 50);
+        return new Vector2(320, 50);
     }
 }
 

@@ -50,7 +50,6 @@ namespace SimpleJSON
         }
 
         public static implicit operator string(JSONNode node) { return node == null ? null : node.Value; }
-        public override string ToString() { return exists ? element.GetRawText() : ""; }
     }
 
     public static class JSON

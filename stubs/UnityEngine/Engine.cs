@@ -213,12 +213,6 @@ namespace UnityEngine
             QuitRequested = true;
         }
 
-        /// <summary>Sends OnApplicationPause(pause) to every active script, as the device does.</summary>
-        public static void ApplicationPause(bool pause)
-        {
-            foreach (MonoBehaviour b in Live<MonoBehaviour>()) if (Runs(b)) Send(b, "OnApplicationPause", pause);
-        }
-
         internal static void Log(object message) { Out.WriteLine(message); }
 
         #region Messages
@@ -352,7 +346,6 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
         public TouchPhase phase;
     }

@@ -8,7 +8,7 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3 }
 
     /// <summary>An orthographic camera; the screen is Screen.width × Screen.height pixels.</summary>
     public class Camera : Behaviour
@@ -59,7 +59,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         public int sortingOrder;
         public string sortingLayerName = "Default";
     }

@@ -94,7 +94,6 @@ namespace UnityEngine
         public Vector2 point;
         public float distance;
         public Transform transform { get { return collider ? collider.transform : null; } }
-        public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
 
     public static class Physics2D

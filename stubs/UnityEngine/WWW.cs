@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW : IDisposable
+    public class WWW
     {
         public static TimeSpan Timeout = TimeSpan.FromSeconds(10);
         readonly Task<(string text, string error)> request;
@@ -32,12 +32,9 @@ namespace UnityEngine
             }
         }
 
-        public bool isDone { get { return request.IsCompleted; } }
         public string text { get { return Wait() ? request.Result.text : ""; } }
         public string error { get { return Wait() ? request.Result.error : null; } }
 
         internal bool Wait() { request.Wait(Timeout + TimeSpan.FromSeconds(1)); return request.IsCompleted; }
-
-        public void Dispose() { }
     }
 }
