@@ -161,6 +161,10 @@ public class AdmobManager : MonoBehaviour
         {
             AdmobAd.Instance().ShowInterstitialAd();
         }
+        else
+        {
+            showIfInterstitialReady = true;
+        }
     }
 
     public void LoadBanner(bool showBanner = false)

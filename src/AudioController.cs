@@ -106,8 +106,9 @@ public static class AudioController
 	{
 		foreach (AudioSource s in sources)
 		{
-			// Unpausing calls Play only for enabled categories, so muted sources stay silent.
-			if (pause) s.Pause(); else if (enabled) s.Play();
+			// Unpausing plays every source; muted ones play at volume 0, so enabling them later
+			// is heard.
+			if (pause) s.Pause(); else s.Play();
 		}
 	}
 

@@ -64,7 +64,7 @@ public class BarrierController : MonoBehaviour
                 }
             }
 
-            else if (PlaygroundController.Instance.BarrierSounds.clip == IdleSound || PlaygroundController.Instance.BarrierSounds.isPlaying)
+            else if (PlaygroundController.Instance.BarrierSounds.clip == IdleSound && PlaygroundController.Instance.BarrierSounds.isPlaying)
             {
                 AudioController.StopStream(PlaygroundController.Instance.BarrierSounds);
             }

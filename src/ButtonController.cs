@@ -442,10 +442,10 @@ public class ButtonController : InputBase
                 WormTouch();
                 break;
             case Button.NextCharacter:
-                ChangeCharacter(false);
+                ChangeCharacter(true);
                 break;
             case Button.PrevCharacter:
-                ChangeCharacter(true);
+                ChangeCharacter(false);
                 break;
             case Button.CharacterSelectMenuBaby:
                 ShowCharactersSelect(true);

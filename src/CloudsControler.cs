@@ -93,7 +93,7 @@ public class CloudsControler : MonoBehaviour
 			SavedSunIntensity = GeneralLight.intensity;
 			SunSeq = DOTween.Sequence();
 			SunSeq.Append(GeneralLight.DOIntensity(Random.Range(SavedSunIntensity*0.65f, SavedSunIntensity*0.8f), Random.Range(4,6)));
-			SunSeq.Append(GeneralLight.DOIntensity(Random.Range(SavedSunIntensity*0.9f, SavedSunIntensity), Random.Range(4,6)));
+			SunSeq.Append(GeneralLight.DOIntensity(SavedSunIntensity, Random.Range(4,6)));
 			SunSeq.AppendInterval(Random.Range(0.5f,1f));
 			SunSeq.OnComplete(()=>{Shadow = true;});
 		}

@@ -82,6 +82,7 @@ public static class GTransitions {
 			GThread thread = threads[i];
 			if (thread.obj == obj) {
 				thread.time = thread.duration+thread.delay;
+				thread.pause = false;
 				result = true;
 			}
 		}

@@ -221,6 +221,7 @@ public class MenuController : BaseController {
 		s.SetLoops(-1);
 		s.PrependInterval(3);
 		s.Append (NoAds_btn.DOPunchRotation (Vector3.forward * 10, 1f, Random.Range (6, 8), 1f));
+		TweensToKill.Add(s);
 		CharacterSelectMenu.DOLocalMoveY(10f,0f);
 		Label.DOLocalMoveY(2f,1f).SetEase(Ease.OutSine).OnComplete(()=>
 			{

@@ -321,6 +321,8 @@ public class PlayerParams : MonoBehaviour {
             }
             else
                 motortmp.maxMotorTorque = (Playground2Controller.Instance.GetMode()) ? 12f : (opponent ? UnityEngine.Random.Range(11.5f, 12.5f) : 12f);
+            foreach (var item in Motors)
+                item.motor = motortmp;
 
 
             if (SpriteOrderer != null)
@@ -513,7 +515,7 @@ public class PlayerParams : MonoBehaviour {
         {
             if (playerTransform.position.x < Playground2Controller.Instance.FinishF.position.x - 15.0f)
             {
-                Jump(UnityEngine.Random.Range(-1, 1));
+                Jump(UnityEngine.Random.Range(-1f, 1f));
 
                 if (random && UnityEngine.Random.Range(0, 10) > 8)
                 {
@@ -536,7 +538,7 @@ public class PlayerParams : MonoBehaviour {
 
     public void Release()
     {
-        if (!inactive)
+        if (!inactive && SpriteOrderer != null)
             SpriteOrderer.ChangeOrder(opponent, true);
 
         foreach(Tween t in TweensToKill)

@@ -506,7 +506,7 @@ public class Playground2Controller : BaseController {
 			BackgroundRenderers[ActiveBackground].sprite = BackgroundSprites[ActiveSprite];
 			ActiveBackground = (ActiveBackground + 1) % Backgrounds.Length;
 		}
-		if (ActionCam.position.x % backChangeInteval < 0.01) {
+		if (ActionCam.position.x % backChangeInteval < tmpf) {
 			if (ActionCam.position.x > 0) {
 				SpriteChange();
 			}

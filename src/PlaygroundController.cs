@@ -739,7 +739,7 @@ public partial class PlaygroundController : BaseController {
                         MoveTransform(t.position, Velocity * paralax, ref tmp);
                     t.position = tmp;
                 }
-                else if (ActiveBarriers.Peek() == t)
+                else if (ActiveBarriers.Count > 0 && ActiveBarriers.Peek() == t)
                 {
                     ActiveBarriers.Dequeue();
                     t.gameObject.SetActive(false);
@@ -759,7 +759,7 @@ public partial class PlaygroundController : BaseController {
                 MoveTransform(stars[i].position, Velocity * paralax, ref tmp);
                 stars[i].position = tmp;
             }
-            else
+            else if (!InactiveStars.Contains(stars[i]))
                 InactiveStars.Enqueue(stars[i]);
         }
     }

@@ -334,7 +334,7 @@ public class WeatherController : MonoBehaviour
 		index = Snow.IndexOf(_W_ID);
 		if(index >= 0)
 		{
-			return WeatherConditions.Clear;
+			return WeatherConditions.Snow;
 		}
 		index = Thunder.IndexOf(_W_ID);
 		if(index >= 0)

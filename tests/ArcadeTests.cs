@@ -43,6 +43,7 @@ public class ArcadeTests
 
         for (int i = 0; i < 8 && Stars(game) == 0; i++) Hop(game);
         Assert.True(Stars(game) > 0);
+        Assert.Distinct(PlaygroundController.Instance.InactiveStars); // a parked star is queued once
 
         string hit = "";
         for (int i = 0; i < 120 && !hit.Contains("one-shot plays Hit ("); i++) hit = game.Run("wait 0.5");

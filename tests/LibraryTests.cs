@@ -100,7 +100,7 @@ public class LibraryTests
     }
 
     [Fact]
-    public void PauseResumesOnlyEnabledCategoriesAndInitReadsTheSettingsBack()
+    public void PauseResumesEveryCategorySoAMutedOneIsHeardOnceEnabledAndInitReadsTheSettingsBack()
     {
         var music = Source("Music", "Tune");
         var stream = Source("Engine", "Motor");
@@ -114,9 +114,10 @@ public class LibraryTests
 
         AudioController.EnableSounds(false);
         AudioController.Pause(false);
-        string resumed = Take();
-        Assert.Contains("sound: Music plays Tune", resumed);
-        Assert.DoesNotContain("Engine plays", resumed);
+        Assert.Contains("sound: Music plays Tune", Take());
+        AudioController.EnableSounds(true);
+        Assert.True(stream.isPlaying);
+        Assert.Equal(1, stream.volume);
 
         Settings(false, 0.4f, true, 0.7f);
         PlayerPrefs.Save();
@@ -198,17 +199,20 @@ public class LibraryTests
     {
         var log = new StringBuilder();
         SpriteRenderer cancelled = Sprite("Cancelled"), completed = Sprite("Completed"),
-            paused = Sprite("Paused"), doomed = Sprite("Doomed");
+            paused = Sprite("Paused"), doomed = Sprite("Doomed"), held = Sprite("Held");
         GEffects.MoveTo(cancelled.gameObject, 1, 4, 0, 0, null, () => log.Append("cancelled "));
         GEffects.Rotate(cancelled.gameObject, 1, 90, 0, null, () => log.Append("cancelled "));
         GEffects.MoveTo(completed.gameObject, 1, 4, 0, 0, null, () => log.Append("completed "));
         GEffects.MoveTo(paused.gameObject, 1, 4, 0, 0, null, () => log.Append("paused "));
         GEffects.MoveTo(doomed.gameObject, 1, 4, 0, 0, null, () => log.Append("doomed "));
+        GEffects.MoveTo(held.gameObject, 1, 4, 0, 0, null, () => log.Append("held "));
         Run(0.25f);
+        GEffects.PauseTransition(held.gameObject, true);
 
         Assert.True(GEffects.CancelTransition(cancelled.gameObject));
         Assert.False(GEffects.CancelTransition(cancelled.gameObject));
         Assert.True(GEffects.CompleteTransition(completed.gameObject));
+        Assert.True(GEffects.CompleteTransition(held.gameObject)); // paused: completing still lands it
         Assert.Equal(1, completed.transform.position.x);
         GEffects.PauseTransition(paused.gameObject, true);
         UnityEngine.Object.Destroy(doomed.gameObject);
@@ -216,14 +220,15 @@ public class LibraryTests
         Assert.Equal(1, cancelled.transform.position.x);
         Assert.Equal(22.5f, cancelled.transform.eulerAngles.z, 2);
         Assert.Equal(4, completed.transform.position.x);
-        Assert.Equal("completed ", log.ToString());
+        Assert.Equal(4, held.transform.position.x);
+        Assert.Equal("completed held ", log.ToString());
         Assert.Equal(1, paused.transform.position.x);
 
         GEffects.PauseTransition(paused.gameObject, false);
         Run(0.25f);
         Assert.Equal(2, paused.transform.position.x);
         Run(0.5f);
-        Assert.Equal("completed paused ", log.ToString());
+        Assert.Equal("completed held paused ", log.ToString());
         Assert.Single(Regex.Matches(Take(), "WARNING: .* id '5' doesn`t exist"));
     }
 

@@ -111,22 +111,22 @@ public class MenuTests
         var game = Game.AtMenu();
         game.Run("tap CharacterSelectMenuBaby", "wait 1");
         game.Run("tap NextCharacter", "wait 1");
-        Assert.Equal(4, Playground2Controller.Instance.playerID);
-        Assert.Contains("sprite Zoe", game.Show("Character0"));
-        Assert.Contains("CharacterName0: Zoe", game.Run("show"));
+        Assert.Equal(1, Playground2Controller.Instance.playerID);
+        Assert.Contains("sprite Max", game.Show("Character0"));
+        Assert.Contains("CharacterName0: Max", game.Run("show"));
 
         game.Run("tap PrevCharacter", "wait 1");
         Assert.Equal(0, Playground2Controller.Instance.playerID);
         game.Run("tap PrevCharacter", "wait 1");
-        Assert.Equal(1, Playground2Controller.Instance.playerID);
-        Assert.Contains("sprite Max", game.Show("Character0"));
+        Assert.Equal(4, Playground2Controller.Instance.playerID);
+        Assert.Contains("sprite Zoe", game.Show("Character0"));
 
         game.Run("swipe 1.5 0.5 -1.5 0.5", "wait 1");
-        Assert.Equal(2, Playground2Controller.Instance.playerID);
+        Assert.Equal(0, Playground2Controller.Instance.playerID);
         game.Run("swipe -1.5 0.5 1.5 0.5", "wait 1");
-        Assert.Equal(1, Playground2Controller.Instance.playerID);
+        Assert.Equal(4, Playground2Controller.Instance.playerID);
         game.Run("swipe -0.3 0.5 0.3 0.5", "wait 1");
-        Assert.Equal(1, Playground2Controller.Instance.playerID);
+        Assert.Equal(4, Playground2Controller.Instance.playerID);
     }
 
     [Fact]

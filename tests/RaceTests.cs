@@ -1,6 +1,7 @@
 // Jobs 10, 11 and 13 (the race, its finish and the tutorial) and the rule of the finish order.
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -30,6 +31,7 @@ public class RaceTests
         var riders = Enumerable.Range(0, 5).Select(i => Rider(game, i)).Where(r => r.activeInHierarchy).ToArray();
         Assert.Equal(4, riders.Length);
         Assert.Single(riders, r => r.transform.position.x > -10);
+        Assert.Equal(30, riders[0].GetComponent<PlayerParams>().Motors[1].motor.maxMotorTorque);
 
         string countdown = game.Run("wait 9");
         Assert.Contains("one-shot plays Ready", countdown);
@@ -92,6 +94,11 @@ public class RaceTests
         game.Run("tap 0 0", "wait 2");
         Assert.Contains("layout: Menu", game.Run("show"));
         Assert.Equal(0, game.Value("PrisesBackground", "alpha"));
+        // The menu's endless NoAds wobble runs once, however often the menu has opened.
+        var tweens = (System.Collections.IEnumerable)typeof(DG.Tweening.Core.TweenManager)
+            .GetField("active", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        FieldInfo loops = typeof(DG.Tweening.Tween).GetField("loops", BindingFlags.NonPublic | BindingFlags.Instance);
+        Assert.Single(tweens.Cast<DG.Tweening.Tween>(), t => (int)loops.GetValue(t) < 0);
     }
 
     [Fact]

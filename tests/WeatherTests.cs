@@ -74,7 +74,7 @@ public class WeatherTests
             ("02d", W.Clouds), ("03n", W.Clouds), ("04d", W.Clouds), ("04n", W.Clouds),
             ("10d", W.Rain), ("10n", W.Rain), ("09d", W.RainShower), ("09n", W.RainShower),
             ("11n", W.Thunderstorm), ("50d", W.Fog), ("50n", W.Fog),
-            ("13d", W.Clear), ("13n", W.Clear), ("01d", W.Clear), ("02x", W.Clear),
+            ("13d", W.Snow), ("13n", W.Snow), ("01d", W.Clear), ("02x", W.Clear),
         };
         foreach (var c in cases)
         {
@@ -196,5 +196,17 @@ public class WeatherTests
         }
         weather.UpdateWeatherConditions(1, 0);
         Assert.Equal(weather.max_height, weather.Moon_obj.localPosition.y, 3);
+
+        // Clouds at midday, as a race runs them: each shadow dims the sun, then gives it all back.
+        weather.CloudsCtr.Init();
+        weather.UpdateWeatherConditions(12, 0);
+        float full = weather.GeneralLight.intensity, brightest = 0;
+        for (int frame = 0; frame < 1200; frame++)
+        {
+            Engine.Step(1 / 30f);
+            weather.Process();
+            if (frame >= 600) brightest = Mathf.Max(brightest, weather.GeneralLight.intensity);
+        }
+        Assert.Equal(full, brightest, 4);
     }
 }
