@@ -59,6 +59,8 @@ public class CloudsControler : MonoBehaviour
 	}
 	public void SetCloudsParams(Color col, Vector2 scale, bool shadow, float transitionTime = 0)
 	{
+		if(SunSeq != null)
+			SunSeq.Kill();
 		if(CloudsColor != col || CloudsScale != scale || Shadow != shadow)
 		{
 			CloudsColor = col;
