@@ -36,7 +36,7 @@ public class AchievementsController : MonoBehaviour
     public ParticleSystem Firework;
     public ParticleSystem smallFirework;
     
-    private Sequence CharecterTweenSequence;
+    private Sequence CharacterTweenSequence;
 
     public AudioClip CharacterAppare;
     public AudioClip WellDoneSound;
@@ -173,11 +173,11 @@ public class AchievementsController : MonoBehaviour
             OpenedCharacterRnd.transform.DOScale(Vector3.one*0.6f, 0);
             CharactersQueue.Enqueue(character_id);
             OpenedCharacterRnd.sprite = characters[character_id].sprites[1];
-            CharecterTweenSequence = DOTween.Sequence();
-            CharecterTweenSequence.Append(OpenedCharacterRnd.transform.DOLocalMoveX(-3.51f, 1.5f).SetEase(Ease.OutBack));
-            CharecterTweenSequence.Append(OpenedCharacterRnd.transform.DOLocalMoveY(0.03f, 1f));
-            CharecterTweenSequence.Insert(1.5f, OpenedCharacterRnd.transform.DOLocalRotate(Vector3.forward * 360f * 3, 1f, RotateMode.LocalAxisAdd));
-            CharecterTweenSequence.Insert(1.5f, OpenedCharacterRnd.transform.DOScale(Vector3.zero, 1f));
+            CharacterTweenSequence = DOTween.Sequence();
+            CharacterTweenSequence.Append(OpenedCharacterRnd.transform.DOLocalMoveX(-3.51f, 1.5f).SetEase(Ease.OutBack));
+            CharacterTweenSequence.Append(OpenedCharacterRnd.transform.DOLocalMoveY(0.03f, 1f));
+            CharacterTweenSequence.Insert(1.5f, OpenedCharacterRnd.transform.DOLocalRotate(Vector3.forward * 360f * 3, 1f, RotateMode.LocalAxisAdd));
+            CharacterTweenSequence.Insert(1.5f, OpenedCharacterRnd.transform.DOScale(Vector3.zero, 1f));
 
             if (character_id == characters.Length-1)
             {

@@ -74,7 +74,7 @@ public class GameManager : MonoBehaviour {
 	/// <summary>
 	/// Registering the same scene twice throws, because Dictionary.Add rejects duplicate keys.
 	/// </summary>
-	void AddLauyout(Scenes scene, BaseController layout) {
+	void AddLayout(Scenes scene, BaseController layout) {
 		tLayouts.Add(scene, new SceneReference(layout.self, layout.Init, layout.Release, layout.Process));
 	}
 
@@ -93,10 +93,10 @@ public class GameManager : MonoBehaviour {
 
 		// ADD SCENES
 		tLayouts = new Dictionary<GameManager.Scenes, GameManager.SceneReference>();
-		AddLauyout(Scenes.Menu, MenuController.Instance);
-		AddLauyout(Scenes.Arcade, PlaygroundController.Instance);
-		AddLauyout(Scenes.Splash, SplashController.Instance);
-        AddLauyout(Scenes.Racing, Playground2Controller.Instance);
+		AddLayout(Scenes.Menu, MenuController.Instance);
+		AddLayout(Scenes.Arcade, PlaygroundController.Instance);
+		AddLayout(Scenes.Splash, SplashController.Instance);
+        AddLayout(Scenes.Racing, Playground2Controller.Instance);
 
 		// PREPARE LAYOUTS
 		PrepareLayouts();

@@ -12,7 +12,7 @@ public class MenuController : BaseController {
 	public static MenuController Instance;
 	private float MenuPos;
 	private float MenuShift = -2.8f;
-	private float CharachterChangeDuration = 0.5f;
+	private float CharacterChangeDuration = 0.5f;
 	public Transform Menu_btn;
 	public Transform NoAds_btn;
 
@@ -102,10 +102,10 @@ public class MenuController : BaseController {
 			Playground2Controller.Instance.playerID = nextPlayer;
 			CharactersSR[1].sprite = Characters[nextPlayer];
 			CharactersLabel[1].text = CharactersLtext[nextPlayer];
-			seq.Append(CharactersT[0].DOScale(Vector3.zero, CharachterChangeDuration));
-			seq.Insert(0,CharactersT[0].DOLocalMoveX(newPos.x*-1, CharachterChangeDuration));
-			seq.Insert(0,CharactersT[1].DOLocalMoveX(0, CharachterChangeDuration));
-			seq.Insert(0,CharactersT[1].DOScale(Vector3.one, CharachterChangeDuration));
+			seq.Append(CharactersT[0].DOScale(Vector3.zero, CharacterChangeDuration));
+			seq.Insert(0,CharactersT[0].DOLocalMoveX(newPos.x*-1, CharacterChangeDuration));
+			seq.Insert(0,CharactersT[1].DOLocalMoveX(0, CharacterChangeDuration));
+			seq.Insert(0,CharactersT[1].DOScale(Vector3.one, CharacterChangeDuration));
 		}
 	}
 	public void ShowMenu()

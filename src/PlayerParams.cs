@@ -128,14 +128,14 @@ public class PlayerParams : MonoBehaviour {
         }
    }
 
-    public void ModifyMotorTorque(float amount, bool forsage)
+    public void ModifyMotorTorque(float amount, bool boost)
     {
         if (!isGrounded)
             return;
 
         motorForce += amount;
 
-        if (!forsage)
+        if (!boost)
         {
             if (motorForce > 1.0f)
                 motorForce = 1.0f;

@@ -37,13 +37,13 @@ public class Playground2Controller : BaseController {
 
 	public float speed = 700f;
 	private float GroundShift = 19.150f;
-	private float secondPlanParalax = 2f;
-	private float backChangeInteval = 30f;
+	private float secondPlanParallax = 2f;
+	private float backChangeInterval = 30f;
 	private float flatLandscape = 0.5f;
 	private float scanWidth = 3f;
 	private float scanHeight = 15f;
 	private float minBarrierDist = 10f;
-	private float maxBarrierDis = 20f;
+	private float maxBarrierDist = 20f;
 	private float tapDelay = 0.22f;
 	private float BikeLights = 0;
 
@@ -257,7 +257,7 @@ public class Playground2Controller : BaseController {
 		tmpv3.x = GetScreen.right + 5f;
 		tmpv3.z = 0;
 		foreach (var a in BarriersPool) {
-			tmpv3.x += Random.Range(minBarrierDist, maxBarrierDis);
+			tmpv3.x += Random.Range(minBarrierDist, maxBarrierDist);
 			if (ScanLand(ref tmpv3)) {
 				if (tmpv3.x + 10f < FinishF.position.x) {
 					a.position = tmpv3;
@@ -485,7 +485,7 @@ public class Playground2Controller : BaseController {
 		tmpf = ActionCam.position.x - secondPlanShift;
 		if (tmpf > 0) {
 			tmpv3 = BackgroundGroup.position;
-			tmpv3.x -= (tmpf*secondPlanParalax*AccDeltaTime);
+			tmpv3.x -= (tmpf*secondPlanParallax*AccDeltaTime);
 			BackgroundGroup.position = tmpv3;
 		}
 		secondPlanShift = ActionCam.position.x;
@@ -506,7 +506,7 @@ public class Playground2Controller : BaseController {
 			BackgroundRenderers[ActiveBackground].sprite = BackgroundSprites[ActiveSprite];
 			ActiveBackground = (ActiveBackground + 1) % Backgrounds.Length;
 		}
-		if (ActionCam.position.x % backChangeInteval < tmpf) {
+		if (ActionCam.position.x % backChangeInterval < tmpf) {
 			if (ActionCam.position.x > 0) {
 				SpriteChange();
 			}

@@ -82,7 +82,7 @@ public partial class PlaygroundController : BaseController {
     /// Added once per speed-up step. The speedometer shows velocity * 2, so each step adds 1 km/h
     /// to the label.
     /// </summary>
-    private float velocityShiift = 0.5f;
+    private float velocityShift = 0.5f;
 
     /// <summary>
     /// Width of one scenery tile. The trailing tile sits this far from the leading one, and a tile
@@ -596,7 +596,7 @@ public partial class PlaygroundController : BaseController {
     /// </summary>
     public void IncreaseSpeed () {
         if (velocity < maxVelocity)
-            velocity += velocityShiift;
+            velocity += velocityShift;
         Speedometer.text = " speed: " + velocity * 2 + "km/h";
     }
 
@@ -667,13 +667,13 @@ public partial class PlaygroundController : BaseController {
     }
 
     //Move Background Elements
-    void MoveBackground(float Velocity, float paralax, Transform[] backs, SpriteRenderer[] backsSR, Sprite[] Sprites)
+    void MoveBackground(float Velocity, float parallax, Transform[] backs, SpriteRenderer[] backsSR, Sprite[] Sprites)
     {
 
         // Moves tile 0, then places tile 1 exactly GroundShift after it, or before it if tile 0
         // was already right of tile 1. invis is then the index of the left tile.
         float shift = GroundShift;
-        MoveTransform (backs [0].position, Velocity * paralax, ref tmp);
+        MoveTransform (backs [0].position, Velocity * parallax, ref tmp);
         backs[0].position = tmp;
         if (tmp.x > backs[1].position.x)
             shift *= -1;
@@ -695,7 +695,7 @@ public partial class PlaygroundController : BaseController {
         }
     }
 
-    void MoveClouds (float Velocity, float paralax, Transform[] backs)
+    void MoveClouds (float Velocity, float parallax, Transform[] backs)
     {
 
         // The two cloud layers move at 0.4 and 0.5 of the given speed, so they drift apart. A
@@ -703,9 +703,9 @@ public partial class PlaygroundController : BaseController {
         for (int i = 0; i < 2; i++) {
             tmp = backs[i].position;
             if (i == 0)
-                MoveTransform(backs [i].position, Velocity * paralax * 0.4f, ref tmp);
+                MoveTransform(backs [i].position, Velocity * parallax * 0.4f, ref tmp);
             else
-                MoveTransform(backs [i].position, Velocity * paralax * 0.50f, ref tmp);
+                MoveTransform(backs [i].position, Velocity * parallax * 0.50f, ref tmp);
             backs[i].position = tmp;
         }
         
@@ -726,7 +726,7 @@ public partial class PlaygroundController : BaseController {
 	/// 0.4). A barrier past x = -12 stops moving, and it is hidden and dequeued only when it is at
 	/// the front of ActiveBarriers.
 	/// </summary>
-	void MoveBarriers(float Velocity, float paralax)
+	void MoveBarriers(float Velocity, float parallax)
     {
 		//Move Barriers
 		foreach (List<Transform> listWays  in barriers) {
@@ -734,9 +734,9 @@ public partial class PlaygroundController : BaseController {
                 if (t.position.x > -12)
                 {
                     if (t.tag.Equals("Duck") || t.tag.Equals("Parrot") || t.tag.Equals("Dino"))
-                        MoveTransform(t.position, Velocity * (paralax + paralax / 2.5f), ref tmp);
+                        MoveTransform(t.position, Velocity * (parallax + parallax / 2.5f), ref tmp);
                     else
-                        MoveTransform(t.position, Velocity * paralax, ref tmp);
+                        MoveTransform(t.position, Velocity * parallax, ref tmp);
                     t.position = tmp;
                 }
                 else if (ActiveBarriers.Count > 0 && ActiveBarriers.Peek() == t)
@@ -749,14 +749,14 @@ public partial class PlaygroundController : BaseController {
 		}
     }
 
-    void MoveStars (float Velocity, float paralax)
+    void MoveStars (float Velocity, float parallax)
     {
         for (int i = 0; i < stars.Count; i++)
         {
             // Stars at or left of x = -12 do not move and go into InactiveStars.
             if (stars[i].position.x > -12)
             {
-                MoveTransform(stars[i].position, Velocity * paralax, ref tmp);
+                MoveTransform(stars[i].position, Velocity * parallax, ref tmp);
                 stars[i].position = tmp;
             }
             else if (!InactiveStars.Contains(stars[i]))

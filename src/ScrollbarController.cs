@@ -9,7 +9,7 @@ public class ScrollbarController : MonoBehaviour {
 	
 	private int inactivePlayer;
 	private SpriteRenderer[] playersSR;
-	private float TackLength = 0;
+	private float TrackLength = 0;
 	private float coefficient;
 	
 	Vector3 tmpv3 = Vector3.zero;

@@ -18,16 +18,16 @@ public class ThunderController : MonoBehaviour
 	{
 		if(Random.value < ThunderChance)
 		{
-			int first_tunder = Random.Range(0,Thunderbolts.Length);
+			int first_thunder = Random.Range(0,Thunderbolts.Length);
 			Sequence SunSeq = DOTween.Sequence();
 			SunSeq.Append(WeatherController.Instance.GeneralLight.DOIntensity(0.5f, 0.1f));
 			SunSeq.Append(WeatherController.Instance.GeneralLight.DOIntensity(WeatherController.Instance.GeneralLight.intensity, 0.1f));
 			SunSeq.SetLoops(2);
-			InitThunder(first_tunder);
+			InitThunder(first_thunder);
 			if(Random.value < ThunderChance*0.5f)
 			{
-				first_tunder = (first_tunder + 1)%2;
-				InitThunder(first_tunder);
+				first_thunder = (first_thunder + 1)%2;
+				InitThunder(first_thunder);
 			}
 		}
 	}

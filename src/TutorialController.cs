@@ -22,7 +22,7 @@ public partial class TutorialController : MonoBehaviour {
 		PlayerPrefs.SetInt("DontShow", dontShow ? 1 : 0);
 		PlayerPrefs.Save();
 	}
-	private void EnableObg(bool param) {
+	private void EnableObjects(bool param) {
 		foreach (var tmp in ObjToDisable) {
 			tmp.enabled = param;
 		}
@@ -76,7 +76,7 @@ public partial class TutorialController : MonoBehaviour {
 			SwitchToFirstMode();
 		}
 		isShown = true;
-		EnableObg(false);
+		EnableObjects(false);
 		ExitBack.DOKill();
 		ExitBack.DOFade(1f, 0.5f);
 		Holder.DOKill();
@@ -89,7 +89,7 @@ public partial class TutorialController : MonoBehaviour {
 	public void HideTutorial(float time) {
 		DropDelayedShow();
 		isShown = false;
-		EnableObg(true);
+		EnableObjects(true);
 		ExitBack.DOKill();
 		ExitBack.DOFade(0f, time);
 		Holder.DOKill();

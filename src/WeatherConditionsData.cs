@@ -10,23 +10,23 @@ public class WeatherConditionsData
 		public float TrafficLights;
 		public Color SkyColor;
 		public bool Sun;
-		public bool Krickets;
+		public bool Crickets;
 		public bool CloudsShadow;
-		public WeatherParams(float S_int, float FgInt, Color sky, float TL = 0, bool sun = false, bool krickets = false, bool clouds_shadow = false)
+		public WeatherParams(float S_int, float FgInt, Color sky, float TL = 0, bool sun = false, bool crickets = false, bool clouds_shadow = false)
 		{
 			SunIntensity = S_int;
 			ForegroundIntensity = FgInt;
 			TrafficLights = TL;
 			SkyColor = sky;
 			Sun = sun;
-			Krickets = krickets;
+			Crickets = crickets;
 			CloudsShadow = clouds_shadow;
 		}
 	}
 	public struct WeatherModificators
 	{
 		public float S_int_decrease;
-		public float SkyColorChangePersent;
+		public float SkyColorChangePercent;
 		public float thunder_chance;
 		public bool sky_lights_visible;
 		public Vector2 CloudsScale;
@@ -35,7 +35,7 @@ public class WeatherConditionsData
 		public WeatherModificators(float S_dec = 0, float SkyChange = 0, float thunder = 0, bool lights = false, Vector2 cloudsScale = new Vector2(), Color cloudsCol = new Color(), string W_effect = "None")
 		{
 			S_int_decrease = S_dec;
-			SkyColorChangePersent = SkyChange;
+			SkyColorChangePercent = SkyChange;
 			thunder_chance = thunder;
 			sky_lights_visible = lights;
 			CloudsScale = cloudsScale == new Vector2() ? Vector2.one : cloudsScale;
@@ -58,7 +58,7 @@ public class WeatherConditionsData
 			{"Day", new WeatherParams(1f, 0.8f, new Color32(0, 190, 255, 0), sun:true, clouds_shadow:true)},
 			{"Evening", new WeatherParams(0.6f, 0.8f, new Color32(120, 190, 255, 0), 0.1f, true, false, false)},
 			{"Twilight", new WeatherParams(0.4f, 0.6f, new Color32(0, 80, 100, 0), 0.47f, true, true, false)},
-			{"Night", new WeatherParams(0.1f, 0.2f, new Color32(0, 35, 45, 0), 0.66f, krickets:true, clouds_shadow:false)}
+			{"Night", new WeatherParams(0.1f, 0.2f, new Color32(0, 35, 45, 0), 0.66f, crickets:true, clouds_shadow:false)}
 		};
 		WeatherModificatorValues = new Dictionary<string, WeatherModificators>()
 		{
@@ -79,7 +79,7 @@ public class WeatherConditionsData
 	}
 	public bool GetCrickets()
 	{
-		return w_params.Krickets && w_modificators.sky_lights_visible;
+		return w_params.Crickets && w_modificators.sky_lights_visible;
 	}
 	public bool IsSunVisible()
 	{
@@ -91,7 +91,7 @@ public class WeatherConditionsData
 	}
 	public Color GetSkyColor()
 	{
-		return ModifyColor(w_modificators.SkyColorChangePersent, w_params.SkyColor);
+		return ModifyColor(w_modificators.SkyColorChangePercent, w_params.SkyColor);
 	}
 	public Color GetCloudsColor()
 	{
@@ -129,12 +129,12 @@ public class WeatherConditionsData
 	{
 		w_modificators = WeatherModificatorValues[conditions.ToString()];
 	}
-	Color ModifyColor(float persent, Color col)
+	Color ModifyColor(float percent, Color col)
 	{
 		Color tmp = col;
-		tmp.r = col.r - col.r * persent;
-		tmp.g = col.g - col.g * persent;
-		tmp.b = col.b - col.b * persent;
+		tmp.r = col.r - col.r * percent;
+		tmp.g = col.g - col.g * percent;
+		tmp.b = col.b - col.b * percent;
 		return tmp;
 	}
 }

@@ -94,7 +94,7 @@ public class WeatherController : MonoBehaviour
 	}
 	float bad_weather_chance = 0.4f;
 	float thunder_chance = 0.6f;
-	float ligt_rain_chance = 0.4f;
+	float light_rain_chance = 0.4f;
 
 
 
@@ -295,7 +295,7 @@ public class WeatherController : MonoBehaviour
 		{
 			if(UnityEngine.Random.value < thunder_chance)
 				return WeatherConditions.Thunderstorm;
-			else if(UnityEngine.Random.value < ligt_rain_chance)
+			else if(UnityEngine.Random.value < light_rain_chance)
 				return WeatherConditions.Rain;
 			else
 				return WeatherConditions.RainShower;
