@@ -48,19 +48,19 @@ public class AchievementsController : MonoBehaviour
 
     private float unpauseDelay = 0.5f, fade_duration = 0.5f;
     
-    private void FadeScreen(int a)
+    private void FadeScreen(int alpha)
     {
         Fader.Kill();
         Fader = DOTween.Sequence();
-        Fader.Append(Background.DOFade(a, fade_duration));
-        Fader.Join(Background2.DOFade(a, fade_duration));
+        Fader.Append(Background.DOFade(alpha, fade_duration));
+        Fader.Join(Background2.DOFade(alpha, fade_duration));
 
         foreach (Character i in characters)
         {
-            Fader.Join(i.spriteRenderer.DOFade(a,fade_duration));
+            Fader.Join(i.spriteRenderer.DOFade(alpha,fade_duration));
         }
         
-        if (a == 0)
+        if (alpha == 0)
         {
             Fader.AppendCallback(() =>
             {
@@ -216,19 +216,19 @@ public class AchievementsController : MonoBehaviour
         if (gameover)
         {
             ScoresLabels.SetActive(true);
-            string a;
+            string label;
            
             if (highScore)
             {
                 ShowNewHighScore();
-                a = "Well\nDone";
+                label = "Well\nDone";
             }
             else
             {
-                a = "Game\nOver";
+                label = "Game\nOver";
             }
            
-            GameoverLabel.text = a;
+            GameoverLabel.text = label;
             GameOverScreen.DOMoveY(0, 0.2f);
         }
     }

@@ -169,13 +169,13 @@ public class GameManager : MonoBehaviour {
 
 		// Runs once the screen is covered, or at once on the first call.
 		Callback StartLayout = delegate {
-			SceneReference from = tLayouts[to];
+			SceneReference next = tLayouts[to];
 			gSceneName = to;
-			gLayout = from;
+			gLayout = next;
 
-			from.reference.SetActive(true);
-			if (from.Init != null)
-				from.Init();
+			next.reference.SetActive(true);
+			if (next.Init != null)
+				next.Init();
 
             string tkey = gSceneName.ToString();
             // Racing is logged as "Pro Racing" when GetMode returns true and "Baby Racing"

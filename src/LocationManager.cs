@@ -38,9 +38,9 @@ public class LocationManager : MonoBehaviour
 			RecoverLocation(www.text);
 		WeatherController.Instance.UpdateWeather();
 	}
-	void RecoverLocation(string www)
+	void RecoverLocation(string json)
 	{
-		var data = JSON.Parse(www);
+		var data = JSON.Parse(json);
 		if(data["status"].Value.Equals("success"))
 		{
 			IP_Location.lat = data["lat"].Value;

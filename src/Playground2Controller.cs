@@ -388,7 +388,7 @@ public class Playground2Controller : BaseController {
 				for (var a = 0; a < buffer.Length; a++) {
 					buffer[a] = (players[a].playerTransform.localPosition.x - StartF.localPosition.x);
 				}
-				ScrollbarController.Instance.MyUpdate(ref buffer);	
+				ScrollbarController.Instance.UpdatePositions(ref buffer);	
 				if (!showWorm && Random.Range(0, 10) < 2) {
 					showWorm = true;
 				}
@@ -523,8 +523,8 @@ public class Playground2Controller : BaseController {
 			}
 			jump = tapMode ? jump : true;
 			if (!jump) {
-				var tmp = ((Time.time - lastTap) < tapDelay) ? true : false;
-				players[playerID].ModifyMotorTorque(0.06f, tmp);
+				var boost = ((Time.time - lastTap) < tapDelay) ? true : false;
+				players[playerID].ModifyMotorTorque(0.06f, boost);
 				lastTap = Time.time;
 			}
 			else {

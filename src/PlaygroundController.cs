@@ -183,7 +183,7 @@ public partial class PlaygroundController : BaseController {
 
     private Animator anim_tmp;
 
-    private PlayerProperties PlayerParams;
+    private PlayerProperties playerProperties;
 
     public ButtonController pauseButton;
     public ButtonController musicButton;
@@ -324,7 +324,7 @@ public partial class PlaygroundController : BaseController {
         {
             initiated = true;
             player = CreateGameObject(peppaPrefab, false);
-            PlayerParams = player.GetComponent<PlayerProperties>();
+            playerProperties = player.GetComponent<PlayerProperties>();
             StarSR = StarSprite.GetComponent<SpriteRenderer>();
             ActiveBarriers = new Queue<Transform>();
             InactiveStars = new Queue<Transform>();
@@ -334,10 +334,10 @@ public partial class PlaygroundController : BaseController {
             barriers = new List<List<Transform>>();
             foreach (GameObject prefab in barriersPrefab)
             {
-                List<Transform> listWays = new List<Transform>();
+                List<Transform> copies = new List<Transform>();
                 for (int i = 0; i < Mathf.Max(1, prefab.GetComponent<BarrierController>().frequency); i++)
-                    listWays.Add(CreateGameObject(prefab, false).transform);
-                barriers.Add(listWays);
+                    copies.Add(CreateGameObject(prefab, false).transform);
+                barriers.Add(copies);
             }
         }
 
@@ -356,9 +356,9 @@ public partial class PlaygroundController : BaseController {
         screenRightBound = GetScreen.right;
 
         ActiveBarriers.Clear();
-        foreach (List<Transform> listWays in barriers)
+        foreach (List<Transform> copies in barriers)
         {
-            foreach (Transform t in listWays)
+            foreach (Transform t in copies)
             {
                 t.position = new Vector3(-12.5f, t.position.y);
                 t.gameObject.SetActive(false);
@@ -506,7 +506,7 @@ public partial class PlaygroundController : BaseController {
 	public void CheckIfGrounded()
 	{
         tmpB = false;
-        foreach(Transform transform in PlayerParams.Wheels)
+        foreach(Transform transform in playerProperties.Wheels)
         {
             Debug.DrawRay(transform.position, -Vector2.up * groundCheckLength, Color.red);
             tmpB = tmpB || Physics2D.Raycast(transform.position, -Vector2.up, groundCheckLength, GroundLayer).distance > 0;
@@ -605,8 +605,8 @@ public partial class PlaygroundController : BaseController {
     {
         // Wheel speed follows the scroll speed, and pedalsInAir stops the pedals while the player
         // is in the air.
-        PlayerParams.WheelsAnim.speed = velocity * 1.2f;
-        PlayerParams.PedalsAnim.speed = velocity * 0.8f * pedalsInAir;
+        playerProperties.WheelsAnim.speed = velocity * 1.2f;
+        playerProperties.PedalsAnim.speed = velocity * 0.8f * pedalsInAir;
         // Parallax factors: near scenery 0.7, far scenery 0.4 and clouds 0.15. Barriers, stars and
         // distance all use 0.4.
         MoveBackground (velocity, 0.7f, FirstPlan, FirstPlanSR, FirstPlanSprites);
@@ -641,7 +641,7 @@ public partial class PlaygroundController : BaseController {
                     else
                     {
                         float side = xPos > 0.0f ? -360.0f : 360.0f;
-                        PlayerParams.MouthProperties.PlayJumpAnimation();
+                        playerProperties.MouthProperties.PlayJumpAnimation();
                         // Zeroing the velocity first makes the second jump's height independent of
                         // how fast the player was rising or falling.
                         player.rigidbody2D.velocity = new Vector2(0, 0);
@@ -729,8 +729,8 @@ public partial class PlaygroundController : BaseController {
 	void MoveBarriers(float Velocity, float parallax)
     {
 		//Move Barriers
-		foreach (List<Transform> listWays  in barriers) {
-			foreach (Transform t in listWays) {
+		foreach (List<Transform> copies  in barriers) {
+			foreach (Transform t in copies) {
                 if (t.position.x > -12)
                 {
                     if (t.tag.Equals("Duck") || t.tag.Equals("Parrot") || t.tag.Equals("Dino"))

@@ -33,7 +33,7 @@ public class ScrollbarController : MonoBehaviour {
 		SpriteRenderer tmp = this.playersSR[Playground2Controller.Instance.playerID];
 		tmp.sortingOrder += 6;
 	}
-	public void MyUpdate(ref float[] playersPositions) {
+	public void UpdatePositions(ref float[] playersPositions) {
 		tmpv3 = Vector3.zero;
 		for (var a = 0; a < playersPositions.Length; a++) {
 			if (inactivePlayer != a  && playersPositions[a] >= 0) {

@@ -315,33 +315,33 @@ public class WeatherController : MonoBehaviour
 		else
 			Weather = RecoverWeatherID(www.text);
 	}
-	WeatherConditions RecoverWeatherID(string www)
+	WeatherConditions RecoverWeatherID(string json)
 	{
-		var data = JSON.Parse(www);
-		string _W_ID = data["weather"][0]["icon"];
+		var data = JSON.Parse(json);
+		string icon = data["weather"][0]["icon"];
 		
-		int index = Clouds.IndexOf(_W_ID);
+		int index = Clouds.IndexOf(icon);
 		if(index >= 0)
 			return WeatherConditions.Clouds;
-		index = Rain.IndexOf(_W_ID);
+		index = Rain.IndexOf(icon);
 		if(index >= 0)
 		{
-			if(Rain[0].Equals(_W_ID) || Rain[1].Equals(_W_ID))
+			if(Rain[0].Equals(icon) || Rain[1].Equals(icon))
 				return WeatherConditions.Rain;
 			else
 				return WeatherConditions.RainShower;
 		}
-		index = Snow.IndexOf(_W_ID);
+		index = Snow.IndexOf(icon);
 		if(index >= 0)
 		{
 			return WeatherConditions.Snow;
 		}
-		index = Thunder.IndexOf(_W_ID);
+		index = Thunder.IndexOf(icon);
 		if(index >= 0)
 		{
 			return WeatherConditions.Thunderstorm;
 		}
-		index = Fog.IndexOf(_W_ID);
+		index = Fog.IndexOf(icon);
 		if(index >= 0)
 		{
 			return WeatherConditions.Fog;
