@@ -64,7 +64,7 @@ public static class GEffects {
 	public static void Move(GameObject obj, float time, float dx, float dy, float delay = 0, Callback onStart = null, Callback onEnd = null) {
 		// The target is the current position plus the offset, and the updater keeps z. For
 		// example, from (1,2) with dx=3 and dy=-1 the target is (4,1).
-		Vector2 from = (Vector2)obj.transform.position;
+		Vector2 from = obj.transform.position;
 		GThreadParams param = new GThreadParams();
 		param.position = new Vector2(from.x + dx, from.y + dy);
 		GTransitions.To(obj, time, delay, param, TRANSITION_TYPE.POSITION, onStart, onEnd);
@@ -144,8 +144,7 @@ public static class GEffects {
 			} else {
 				// The callback becomes the single fade's onEnd, so it runs once when that fade
 				// ends.
-				Callback call = callback;
-				GEffects.Fade(renderer.gameObject, time, 0, 1, 0, null, call);
+				GEffects.Fade(renderer.gameObject, time, 0, 1, 0, null, callback);
 			}
 		}
 	}
@@ -186,8 +185,7 @@ public static class GEffects {
 				if (callback != null)
 					callback();
 			} else {
-				Callback call = callback;
-				GEffects.Fade(renderer.gameObject, time, 1, 0, 0, null, call);
+				GEffects.Fade(renderer.gameObject, time, 1, 0, 0, null, callback);
 			}
 		}
 	}

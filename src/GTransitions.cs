@@ -132,11 +132,11 @@ public static class GTransitions {
 
 		thread.from = new GThreadParams();
 		if (type == TRANSITION_TYPE.POSITION)
-			thread.from.position = (Vector2)thread.transform.position;
+			thread.from.position = thread.transform.position;
 		else if (type == TRANSITION_TYPE.ROTATION)
 			thread.from.rotation = thread.transform.rotation.eulerAngles.z;
 		else if (type == TRANSITION_TYPE.SCALE)
-			thread.from.scale = (Vector2)thread.transform.localScale;
+			thread.from.scale = thread.transform.localScale;
 		else if (type == TRANSITION_TYPE.COLOR)
 			thread.from.color = thread.renderer.color;
 		threads.Add(thread);

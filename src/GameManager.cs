@@ -66,9 +66,8 @@ public class GameManager : MonoBehaviour {
 	/// likely.
 	/// </summary>
 	public static T GetRandomEnum<T>() {
-		System.Array A = System.Enum.GetValues(typeof(T));
-		T V = (T)A.GetValue(UnityEngine.Random.Range(0, A.Length));
-		return V;
+		System.Array values = System.Enum.GetValues(typeof(T));
+		return (T)values.GetValue(UnityEngine.Random.Range(0, values.Length));
 	}
 
 	/// <summary>

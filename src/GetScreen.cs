@@ -62,6 +62,6 @@ public static class GetScreen {
 			if (Camera.allCameras[i].name == cameraName)
 				c = Camera.allCameras[i];
 		}
-		return (Vector2)c.WorldToScreenPoint(point);
+		return c.WorldToScreenPoint(point);
 	}
 }

@@ -76,7 +76,7 @@ public class InputManager : MonoBehaviour {
 		Vector3 touch = Camera.main.ScreenToWorldPoint(position);
 		// The zero direction makes the cast test only the point itself, against colliders in
 		// touchInputMask.
-		RaycastHit2D raycast = Physics2D.Raycast((Vector2)touch, Vector2.zero, 20, touchInputMask);
+		RaycastHit2D raycast = Physics2D.Raycast(touch, Vector2.zero, 20, touchInputMask);
 		if (raycast.collider != null) {
 			GameObject target = raycast.transform.gameObject;
 			InputBase button = target.GetComponent<InputBase>();
@@ -86,10 +86,10 @@ public class InputManager : MonoBehaviour {
 		// Жмакнул в никуда
 		} else {
 			if (phase == TouchPhase.Began)
-				TapController.Instance.OnTap((Vector2)touch);
+				TapController.Instance.OnTap(touch);
 			
 			if (phase == TouchPhase.Moved)
-				TapController.Instance.OnTouchMove((Vector2)touch);
+				TapController.Instance.OnTouchMove(touch);
 		}
 	}
 	
@@ -123,7 +123,7 @@ public class InputManager : MonoBehaviour {
 		if (phase != TouchPhase.Began) {
 			for (int i = focused.Count-1; i >= 0; i--) {
 				InputBase input = focused[i];
-				Touch(input, phase, (Vector2)position, true);
+				Touch(input, phase, position, true);
 			}
 		}
 	}
@@ -140,7 +140,7 @@ public class InputManager : MonoBehaviour {
 			Touch touch = Input.GetTouch(0);
 			CheckTouch(touch.phase, touch.position);
 
-			touchPosition = (Vector2)Camera.main.ScreenToWorldPoint(touch.position);
+			touchPosition = Camera.main.ScreenToWorldPoint(touch.position);
 			// A new touch starts with zero delta instead of jumping from where the last touch
 			// ended.
 			if (touch.phase == TouchPhase.Began) prevTouchPosition = touchPosition;

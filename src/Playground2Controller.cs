@@ -273,7 +273,6 @@ public class Playground2Controller : BaseController {
 		}
 	}
 	private void GenerateGround() {
-		float x = 19.15f;
 		tmpv3.y = -6.4f;
 		tmpv3.x = 0;
 		tmpv3.z = 0;
@@ -286,7 +285,7 @@ public class Playground2Controller : BaseController {
 				WormPlaces.Add(Grounds[a].FindChild("worm").transform);
 				DecorPlaces.Add(Grounds[a].FindChild("decoration").transform);
 			}
-			tmpv3.x += x;
+			tmpv3.x += GroundShift;
 		}
 		Grounds.TrimExcess();
 	}
@@ -523,7 +522,7 @@ public class Playground2Controller : BaseController {
 			}
 			jump = tapMode ? jump : true;
 			if (!jump) {
-				var boost = ((Time.time - lastTap) < tapDelay) ? true : false;
+				var boost = (Time.time - lastTap) < tapDelay;
 				players[playerID].ModifyMotorTorque(0.06f, boost);
 				lastTap = Time.time;
 			}
@@ -545,7 +544,7 @@ public class Playground2Controller : BaseController {
 		GameManager.Instance.Pause(param);
 	}
 	private void ShowPauseMenu() {
-		DOTween.defaultTimeScaleIndependent = (IsPaused()) ? true : false;
+		DOTween.defaultTimeScaleIndependent = IsPaused();
 		if (IsPaused()) {
 			tmpv3.y = -3.7f;
 		}

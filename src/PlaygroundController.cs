@@ -554,7 +554,7 @@ public partial class PlaygroundController : BaseController {
         // paused and back to 0 otherwise, and the star sprite's collider is off while paused.
         DOTween.defaultTimeScaleIndependent = pause;
         tmp.y = pause ? -3.7f : 0;
-        StarSprite.collider2D.enabled = pause ? false : true;
+        StarSprite.collider2D.enabled = !pause;
         // Kills any running menu tween first, so that quick toggles do not fight each other.
         DOTween.Kill(PauseMenu);
         PauseMenu.DOLocalMoveY(tmp.y, 0.50f)

@@ -31,7 +31,7 @@ public partial class TutorialController : MonoBehaviour {
 	private void Awake() {
 		isShown = false;
 		Instance = this;
-		dontShow = PlayerPrefs.GetInt("DontShow", 0) == 0 ? false : true;
+		dontShow = PlayerPrefs.GetInt("DontShow", 0) != 0;
 		toggle_btn.isOn = dontShow;
 	}
 

@@ -136,7 +136,7 @@ public class WeatherController : MonoBehaviour
 			randomise = false;
 			if(_hour % WeatherChangePeriod == 0)
 			{
-				randomise = randomised ? false : true;
+				randomise = !randomised;
 				randomised = true;
 			}
 			else
