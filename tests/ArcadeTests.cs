@@ -1,5 +1,5 @@
-// Jobs 7 to 9 (the arcade run, the character unlocks, the pause in both games) and the arcade's
-// rules: speed-up, scores and lives.
+// The arcade run, the character unlocks, the pause in both games, and the arcade's rules:
+// speed-up, scores and lives.
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;

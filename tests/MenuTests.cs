@@ -1,4 +1,4 @@
-// Jobs 1 to 6: the start, the menu, sounds and music, the back key and exit, the character choice
+// The start, the menu, sounds and music, the back key and exit, the character choice
 // and the race mode, driven through the example's scene and commands.
 using System.IO;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Jobs 10, 11 and 13 (the race, its finish and the tutorial) and the rule of the finish order.
+// The race, its finish and the tutorial, and the rule of the finish order.
 using System.IO;
 using System.Linq;
 using System.Reflection;

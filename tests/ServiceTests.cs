@@ -1,4 +1,4 @@
-// Jobs 12 and 14 to 17: the live weather through the replacement server, touchable objects, ads,
+// The live weather through the replacement server, touchable objects, ads,
 // the no-ads purchase and the store links.
 using System;
 using System.IO;
